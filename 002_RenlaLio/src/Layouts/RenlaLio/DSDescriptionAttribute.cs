@@ -1,0 +1,24 @@
+using System;
+using System.Text;
+using System.ComponentModel;
+
+namespace RenlaLio.Layouts.RenlaLio {
+	[AttributeUsage(AttributeTargets.All)]
+	public class DSDescriptionAttribute : DescriptionAttribute{
+		bool replaced = false;
+		public DSDescriptionAttribute(string description) : base(description) {
+		}
+
+		public override string Description {
+			get {
+				// Resolves the resource key through Res only on first read and caches the text in
+				// DescriptionValue.
+				if(!replaced) {
+					replaced = true;
+					DescriptionValue = Res.GetString(base.Description);
+				}
+				return base.Description;
+			}
+		}
+	}
+}
