@@ -249,7 +249,7 @@ namespace RenlaLio.RenlaLio
                                             UserEmail = user.Email;
                                         }, (ex) =>
                                         {
-                                            PasswordResetException newEx = new PasswordResetException(ex);
+                                            ADException newEx = new ADException(ex);
                                             _isValid = false;
                                             _errorMessage = newEx.Message;
                                         });
@@ -284,7 +284,7 @@ namespace RenlaLio.RenlaLio
                                                 EnsureUnlockFBAUser(provider, UserName);
                                             }, (ex) =>
                                             {
-                                                PasswordResetException newEx = new PasswordResetException(ex);
+                                                ADException newEx = new ADException(ex);
                                                 _isValid = false;
                                                 _errorMessage = newEx.Message;
                                             });
@@ -973,7 +973,7 @@ namespace RenlaLio.RenlaLio
                                                 bool emailsMatch = string.Equals(inputEmail, user.Email, StringComparison.OrdinalIgnoreCase);
                                                 if (!emailsMatch)
                                                 {
-                                                    emailsMatch = user.AdditionalEmails.Contains(inputEmail.ToLowerInvariant());
+                                                    emailsMatch = user.AdditionalEmails.Cast<string>().Contains(inputEmail, StringComparer.OrdinalIgnoreCase);
                                                 }
 
                                                 if (!emailsMatch)
@@ -1145,6 +1145,7 @@ namespace RenlaLio.RenlaLio
                         {
                             ValidatorSecureAnswer1.IsValid = false;
                             ValidatorSecureAnswer1.ErrorMessage = Jaldevex_PasswordReset.ErrorMsg_IncorrectAnswer;
+                            _isValid = false;
                         }
                     }
                     break;

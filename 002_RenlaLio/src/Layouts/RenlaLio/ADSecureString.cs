@@ -8,8 +8,8 @@ namespace RenlaLio.Layouts.RenlaLio
     public static class ADSecureString
     {
         private const string Encrypt_DES = "DES_KEY_PLACEHOLDER";
-        private const string Encrypt_IV = "BASE64_IV_PLACEHOLDER";
-        private const string Encrypt_KEY = "BASE64_KEY_PLACEHOLDER";
+        private const string Encrypt_IV = "hbQJ/I4RUz0AnXz1PtxRkw==";
+        private const string Encrypt_KEY = "98FJF2cwgjDOrOM3iVo/0RVI6Nu0mbJnbXhVKdfNbpg=";
 
         public static string Decrypt(string text)
         {

@@ -459,10 +459,8 @@ namespace RenlaLio.Layouts.RenlaLio {
 				xmlChoices.RemoveAll();
 			} else {
 				xmlChoices = xmlField.OwnerDocument.CreateElement("CHOICES");
-				// ImportNode makes a copy, so xmlChoices still points at the detached element. The
-				// CHOICE nodes appended below are never added to the document when CHOICES did not
-				// already exist.
-				xmlField.AppendChild(xmlField.OwnerDocument.ImportNode((XmlNode)xmlChoices, true));
+				// ImportNode makes a copy, so xmlChoices is pointed at the appended copy.
+				xmlChoices = xmlField.AppendChild(xmlField.OwnerDocument.ImportNode((XmlNode)xmlChoices, true));
 			}
 
 			foreach (string choice in choices) {

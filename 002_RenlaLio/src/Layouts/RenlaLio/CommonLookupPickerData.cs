@@ -74,10 +74,9 @@ namespace RenlaLio.Layouts.RenlaLio
                 {
                     string internalName = this._filteredFieldNames_NotEquals[i];
                     string fieldVal = this._filteredFieldValues_NotEquals[i];
-                    // The lookup can return null for a name the list does not contain; the check
-                    // below tests the name, not the field.
+                    // A name the list does not contain gives no field and adds no condition.
                     SPField field = Utility.GetFieldByInternalName(list.Fields, internalName);
-                    if (internalName != null)
+                    if (field != null)
                     {
                         string operand = QueryBuilder.BuildQueryOperand(field, fieldVal, QueryBuilder.ArithmeticOperator.Neq);
                         QueryBuilder.AppendQueryOperandToQuery(query, operand, QueryBuilder.ArithmeticOperator.And);

@@ -15,7 +15,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 				// DescriptionValue.
 				if(!replaced) {
 					replaced = true;
-					DescriptionValue = Res.GetString(base.Description);
+					DescriptionValue = ResourceUtility.GetResourceString(base.Description);
 				}
 				return base.Description;
 			}

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using JavaScriptSerializer;
+using static RenlaLio.Layouts.RenlaLio.JavaScriptSerializer;
 using Microsoft.SharePoint;
 
 namespace RenlaLio.Layouts.RenlaLio

@@ -4,9 +4,6 @@ using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Jaldevex.PasswordReset;
-using Jaldevex.PasswordReset.Utility;
-using Jaldevex.PasswordReset.Properties;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
@@ -603,10 +600,10 @@ namespace RenlaLio.Layouts.RenlaLio
 
                 this.sectionRequiredFields.Title = Jaldevex_PasswordReset.Text_RequiredFields;
                 this.frmRequiredFields.LabelText = string.Format("{0}:",Jaldevex_PasswordReset.Text_RequiredFields);
-                this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_Username, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.UserName)));
+                this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_Username, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.Username)));
                 this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_EmailAddress, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.Email)));
-                this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_UsernameAndEmail, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.UserNameAndEmail)));
-                this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_UsernameOrEmail, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.UserNameOrEmail)));
+                this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_UsernameAndEmail, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.UsernameAndEmail)));
+                this.listRequiredFields.Items.Add(new ListItem(Jaldevex_PasswordReset.Text_UsernameOrEmail, ConvertUtility.ConvertIntegerToString((int)EPasswordResetRequiredFields.UsernameOrEmail)));
 
                 this.sectionADSecurityQuestions.Title = Jaldevex_PasswordReset.Text_SecurityQuestions;
                 this.sectionADSecurityQuestions.Description = Jaldevex_PasswordReset.Text_SecurityQuestions_desc;

@@ -331,15 +331,15 @@ namespace RenlaLio.Layouts.RenlaLio
         }
 
         /// <summary>
-        /// Returns INVALID_ID when the value cannot be parsed, including when it is missing or
-        /// empty. The ID properties cache that result, so a bad value is parsed once and then
+        /// Returns Guid.Empty when the value is missing or empty, and INVALID_ID when it cannot be
+        /// parsed. The ID properties cache INVALID_ID, so a bad value is parsed once and then
         /// treated as no object.
         /// </summary>
         protected virtual Guid DeserializeGuidParameter(string paramName)
         {
             var result = Guid.Empty;
             var guidStr = DeserializeParameter(paramName);
-            if (string.IsNullOrEmpty(paramName))
+            if (string.IsNullOrEmpty(guidStr))
             {
                 return result;
             }

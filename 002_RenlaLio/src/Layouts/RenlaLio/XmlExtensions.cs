@@ -4,7 +4,7 @@ namespace RenlaLio.Layouts.RenlaLio
 {
     public static class XmlExtensions
     {
-        public static XmlNode AppendChild(XmlNode node, string childName, string value)
+        public static XmlNode AppendChild(this XmlNode node, string childName, string value)
         {
             // OwnerDocument is null when node is itself an XmlDocument, so callers must pass an
             // element inside the document.
@@ -14,7 +14,7 @@ namespace RenlaLio.Layouts.RenlaLio
             return newChild;
         }
 
-        public static string GetChildValue(XmlNode node, string childName)
+        public static string GetChildValue(this XmlNode node, string childName)
         {
             // The indexer picks the first child element with this name; a missing child returns an
             // empty string, so absent and empty look alike.
