@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    internal static class CamlWhere
+    internal static partial class CamlWhere
     {
         /// <summary>The Where element of the query text, or null when it has none.</summary>
         internal static XmlElement Parse(string query)

@@ -537,7 +537,14 @@ namespace Microsoft.SharePoint
 
         internal SPList List { get; private set; }
 
-        internal SPWeb Web { get; set; }
+        private SPWeb _web;
+
+        /// <summary>The web of the list, or of the site columns.</summary>
+        internal SPWeb Web
+        {
+            get { return List != null ? List.ParentWeb : _web; }
+            set { _web = value; }
+        }
 
         public int Count
         {
@@ -622,8 +629,7 @@ namespace Microsoft.SharePoint
         /// <summary>Adds a new field of a built-in type; returns its internal name made from the display name.</summary>
         public string Add(string strDisplayName, SPFieldType type, bool bRequired)
         {
-            SPField field = SPField.Create(this, "<Field/>");
-            field.SetAttr("Type", type.ToString());
+            SPField field = SPField.Create(this, "<Field Type='" + type + "'/>");
             field.Title = strDisplayName;
             field.Required = bRequired;
             return Add(field);

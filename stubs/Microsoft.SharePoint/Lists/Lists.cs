@@ -867,7 +867,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>What a web keeps of lists and columns; kept by web ID, so every SPWeb object of one web shares it.</summary>
-    internal class SPWebListsStore
+    internal partial class SPWebListsStore
     {
         private static readonly Dictionary<Guid, SPWebListsStore> Stores = new Dictionary<Guid, SPWebListsStore>();
 
