@@ -1,5 +1,4 @@
 <%@ Application Language="C#" %>
-<%@ Import Namespace="System.Web.Hosting" %>
 <%@ Import Namespace="Microsoft.SharePoint.Administration" %>
 <script runat="server">
     // What SharePoint does when the solution is deployed: install the feature definitions
@@ -7,8 +6,7 @@
     // receiver stores the trial start in the farm's property bag.
     void Application_Start(object sender, EventArgs e)
     {
-        SPFarm.Local.FeatureDefinitions.Add(
-            HostingEnvironment.MapPath("~/_admin/Jaldevex.PasswordResetPL/Features/ProductLicense/Feature.xml"), Guid.Empty, true);
+        SPFarm.Local.FeatureDefinitions.Add("_admin/Jaldevex.PasswordResetPL/Features/ProductLicense/Feature.xml", Guid.Empty, true);
         new RenlaLio.Features.Feature1.Feature1EventReceiver().FeatureActivated(null);
     }
 </script>

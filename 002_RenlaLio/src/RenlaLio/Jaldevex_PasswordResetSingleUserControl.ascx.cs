@@ -506,7 +506,7 @@ namespace RenlaLio.RenlaLio
             {
                 ConfirmationLinkImpl.EnsureConfirmationRedirect(Page.Request, Page.Response);             
                 
-                using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+                using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
                 { 
                     #region License Code 2
 
@@ -544,7 +544,7 @@ namespace RenlaLio.RenlaLio
             #region License Code 3
             string publicXMLString = @"<RSAKeyValue><Modulus>l2/yQULwQw4lxDy0DmRP4ZkXawHncwoT1J7KQ2GSPpz5mipYr8B6qF69J/RHIQAEnfVjmPV8LCMhdRWSTFikpISNlnj/Ua/rsSIvpMpe0qRq3UY9J/A/jcQvrd8599dIBBAYRS+MdOJBt4A5BkI1QcImuwwc9guQiXq7zMBun18=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
             
-            using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+            using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
             {
                 if (!IsPostBack)
                 {
@@ -1186,7 +1186,7 @@ namespace RenlaLio.RenlaLio
         protected bool CheckTrialLicense()
         {
             bool result = false;
-            using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+            using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
             {
                 DateTime timeLimit = Convert.ToDateTime(frm.Properties["Jaldevex_070e294c-7929-4fc1-b904-d74bd7a0a021_Date"]);
                 if (timeLimit != DateTime.MinValue)
@@ -1245,7 +1245,7 @@ namespace RenlaLio.RenlaLio
         protected bool CheckServerLicense(string str)
         {
             bool result = false;
-            using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+            using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
             {
                 try
                 {
@@ -1349,7 +1349,7 @@ namespace RenlaLio.RenlaLio
             bool result = false;
             try
             {
-                using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+                using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
                 {
                     if (!string.IsNullOrEmpty(str))
                     {
@@ -1440,7 +1440,7 @@ namespace RenlaLio.RenlaLio
         protected void userCount()
         {
             int userCount = 0;
-            using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+            using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
             {
                 using (SPSite site = new SPSite(SPContext.Current.Site.Url))
                 {
@@ -1672,7 +1672,7 @@ namespace RenlaLio.RenlaLio
 
         protected void CheckLicense()
         {
-            using (System.IDisposable impersonationContext = System.Web.Hosting.HostingEnvironment.Impersonate())
+            using (System.IDisposable impersonationContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero))
             {
                 bool licenseValid = false;
                 DateTime serverSD, serverED, farmSD, farmED, sitecollectionSD, sitecollectionED;

@@ -1,5 +1,5 @@
 <%@ Assembly Name="RenlaLio" %>
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="RenlaLio.Layouts.RenlaLio.Settings" %>
+<%@ Page Language="C#" AutoEventWireup="true" ValidateRequest="false" Inherits="RenlaLio.Layouts.RenlaLio.Settings" %>
 <%@ Register Tagprefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <!DOCTYPE html>
 <html>
