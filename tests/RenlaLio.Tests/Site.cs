@@ -6,10 +6,27 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Linq;
 using System.Web;
+using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("RenlaLio.Tests.FreshSiteFirst", "RenlaLio.Tests")]
 
 namespace RenlaLio.Tests
 {
+    /// <summary>
+    /// The site keeps its settings in memory for as long as it runs: the test of the freshly started
+    /// site goes first, the others by name.
+    /// </summary>
+    public class FreshSiteFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName.EndsWith(".StartTests") ? 0 : 1).ThenBy(c => c.DisplayName);
+        }
+    }
+
     /// <summary>
     /// A browser for the running example site (tests/run starts it): keeps cookies, reads the form of
     /// a Web Forms page and posts it back with __VIEWSTATE and __EVENTVALIDATION.
