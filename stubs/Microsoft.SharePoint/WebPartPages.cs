@@ -24,8 +24,9 @@ namespace Microsoft.SharePoint.WebPartPages
         }
     }
 
-    /// <summary>A section of the tool pane that edits WebPartToEdit; ApplyChanges stores its values in the web part.</summary>
-    public abstract partial class ToolPart : Panel
+    /// <summary>A section of the tool pane that edits WebPartToEdit; ApplyChanges stores its values in the web part.
+    /// A naming container, as SharePoint's (a Part) is, so its controls get their posted values.</summary>
+    public abstract partial class ToolPart : Panel, INamingContainer
     {
         public string Title { get; set; }
 
