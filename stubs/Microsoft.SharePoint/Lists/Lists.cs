@@ -400,6 +400,7 @@ namespace Microsoft.SharePoint
             {
                 value = value.ToString();
             }
+            value = WithLookupTexts(field, value);
             _values[field.Id] = value;
         }
 
