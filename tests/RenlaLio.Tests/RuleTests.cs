@@ -26,7 +26,7 @@ namespace RenlaLio.Tests
         }
 
         /// <summary>Encrypts with the private exponent of a key pair the test makes (PKCS#1 type 1 padding).</summary>
-        static string EncryptWithPrivateKey(RSAParameters key, string text)
+        internal static string EncryptWithPrivateKey(RSAParameters key, string text)
         {
             byte[] data = Encoding.UTF8.GetBytes(text);
             int size = key.Modulus.Length;
