@@ -34,7 +34,7 @@ namespace RenlaLio.Tests
     public class Site
     {
         public static readonly string BaseUrl = Environment.GetEnvironmentVariable("RENLALIO_URL") ?? "http://localhost:" + (Environment.GetEnvironmentVariable("HTTP_PORT") ?? "8380");
-        public static readonly string RunDir = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../example/run"));
+        public static readonly string RunDir = Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Site).Assembly.Location), "../../../../../example/run"));
         readonly CookieContainer _cookies = new CookieContainer();
 
         public Page Get(string pathOrUrl)

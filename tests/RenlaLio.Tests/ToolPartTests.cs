@@ -31,7 +31,7 @@ namespace RenlaLio.Tests
             Page page = Apply(site, pane, "radioShowLink", "Lost your password?", "OkButton");
             Assert.DoesNotContain("OkButton", page.Html);
             Assert.Matches("linkForgotPassword[^>]*>Lost your password\\?</a>", page.Html);
-            Assert.DoesNotContain("txtUserName", page.Html);
+            Assert.DoesNotContain("btnContinue1", page.Html);
 
             // Another visitor gets the web part as it was set; the link opens the form.
             var visitor = new Site();
@@ -40,7 +40,7 @@ namespace RenlaLio.Tests
             // The link posts back through __doPostBack, with no field of its own.
             string target = Regex.Match(page.Html, "__doPostBack\\(&#39;([^&]*linkForgotPassword)&#39;").Groups[1].Value;
             Page form = visitor.Post(page, null, new Dictionary<string, string> { { "__EVENTTARGET", target } });
-            Assert.Contains("txtUserName", form.Html);
+            Assert.Contains("btnContinue1", form.Html);
         }
 
         [Fact]
@@ -53,9 +53,9 @@ namespace RenlaLio.Tests
             Assert.Contains("OkButton", pane.Html);
 
             Page form = Apply(site, pane, "radioShowResetForm", "Lost your password?", "ApplyButton");
-            Assert.Contains("txtUserName", form.Html);
+            Assert.Contains("btnContinue1", form.Html);
             Assert.DoesNotContain("linkForgotPassword", form.Html);
-            Assert.Contains("txtUserName", new Site().Get(PagePath).Html);
+            Assert.Contains("btnContinue1", new Site().Get(PagePath).Html);
         }
     }
 }
