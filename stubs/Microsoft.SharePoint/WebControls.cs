@@ -87,7 +87,11 @@ namespace Microsoft.SharePoint.WebControls
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
             writer.Write(LabelText);
             writer.RenderEndTag();
+            // The children start unindented: Mono's writer would put its tabs into a textarea's text.
+            int indent = writer.Indent;
+            writer.Indent = 0;
             RenderChildren(writer);
+            writer.Indent = indent;
             writer.RenderEndTag();
         }
     }

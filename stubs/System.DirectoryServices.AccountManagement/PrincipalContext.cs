@@ -6,6 +6,7 @@
 using System;
 using System.Security.Authentication;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace System.DirectoryServices.AccountManagement
 {
@@ -156,7 +157,9 @@ namespace System.DirectoryServices.AccountManagement
     /// <summary>
     /// Mono's LDAP client (Novell.Directory.Ldap) races its own reader thread when it disconnects
     /// and now and then throws NullReferenceException from Dispose after the server has already
-    /// closed the connection. Entries and searchers of this assembly close through here.
+    /// closed the connection. Closed right after a reply, the connection's stream can also be read
+    /// by that thread once more, and the ObjectDisposedException on that thread ends the process; so
+    /// entries and searchers of this assembly close a second later, when the reader waits again.
     /// </summary>
     internal class MonoEntry : DirectoryEntry
     {
@@ -172,24 +175,26 @@ namespace System.DirectoryServices.AccountManagement
 
         internal static void Close(IDisposable disposable)
         {
-            try
-            {
-                disposable.Dispose();
-            }
-            catch (NullReferenceException)
-            {
-            }
+            Later(disposable.Dispose);
         }
 
         protected override void Dispose(bool disposing)
         {
-            try
+            Later(() => base.Dispose(disposing));
+        }
+
+        private static void Later(Action close)
+        {
+            Task.Delay(1000).ContinueWith(task =>
             {
-                base.Dispose(disposing);
-            }
-            catch (NullReferenceException)
-            {
-            }
+                try
+                {
+                    close();
+                }
+                catch (NullReferenceException)
+                {
+                }
+            });
         }
     }
 }

@@ -4,6 +4,8 @@
 <input type="hidden" id="lblLicenseCheck" runat="server" />
 <div class="pr-control">
     <asp:Label ID="lblFailure" runat="server" CssClass="pr-failure" Visible="false" />
+    <%-- The expired-link message posts back with __doPostBack, which SharePoint's pages always have. --%>
+    <% Page.ClientScript.GetPostBackEventReference(this, ""); %>
     <asp:MultiView ID="multiView" runat="server">
         <asp:View ID="viewForgotPasswordLink" runat="server">
             <asp:LinkButton ID="linkForgotPassword" runat="server" CausesValidation="false" OnClick="linkForgotPassword_Click" />
