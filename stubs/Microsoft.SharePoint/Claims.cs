@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's server object model: a zone's authentication settings and the claims
-// membership wrapper. SharePoint keeps these per zone in its configuration; the stand-in reads
-// them from the site's own web.config:
+// membership wrapper. SharePoint keeps these per zone in its configuration database, where Central
+// Administration changes them; the stand-in keeps them in its in-memory farm, first read from the
+// site's own web.config:
 //   system.web/authentication mode          -> SPIisSettings.AuthenticationMode
 //   appSettings "SharePoint.ClaimsAuthentication"        true/false: the zone uses claims
 //   appSettings "SharePoint.WindowsClaimsProvider"       true/false: Windows claims provider on
@@ -17,6 +18,14 @@ namespace Microsoft.SharePoint.Administration
 {
     public partial class SPIisSettings
     {
+        private static SPIisSettings _zone;
+
+        /// <summary>The settings of the farm's one zone, read once from web.config.</summary>
+        internal static SPIisSettings Zone
+        {
+            get { return _zone ?? (_zone = new SPIisSettings()); }
+        }
+
         internal SPIisSettings()
         {
             AuthenticationSection authentication = (AuthenticationSection)WebConfigurationManager.GetWebApplicationSection("system.web/authentication");
@@ -24,10 +33,10 @@ namespace Microsoft.SharePoint.Administration
             UseClaimsAuthentication = AppSetting("SharePoint.ClaimsAuthentication");
             UseWindowsClaimsAuthenticationProvider = UseClaimsAuthentication && AppSetting("SharePoint.WindowsClaimsProvider");
             UseTrustedClaimsAuthenticationProvider = UseClaimsAuthentication && AppSetting("SharePoint.TrustedClaimsProvider");
-            string membershipProvider = SPClaimsAuthMembershipProvider.ConfiguredProviderName;
+            string membershipProvider = WebConfigurationManager.AppSettings["SharePoint.FormsClaimsMembershipProvider"];
             if (UseClaimsAuthentication && !string.IsNullOrEmpty(membershipProvider))
             {
-                FormsClaimsAuthenticationProvider = new SPFormsAuthenticationProvider(membershipProvider);
+                FormsClaimsAuthenticationProvider = new SPFormsAuthenticationProvider(membershipProvider, null);
             }
         }
 
@@ -51,17 +60,20 @@ namespace Microsoft.SharePoint.Administration
         }
 
         /// <summary>The zone's forms claims provider; null when it has none.</summary>
-        public SPFormsAuthenticationProvider FormsClaimsAuthenticationProvider { get; private set; }
+        public SPFormsAuthenticationProvider FormsClaimsAuthenticationProvider { get; set; }
     }
 
     public partial class SPFormsAuthenticationProvider
     {
-        internal SPFormsAuthenticationProvider(string membershipProvider)
+        public SPFormsAuthenticationProvider(string membershipProvider, string roleProvider)
         {
             MembershipProvider = membershipProvider;
+            RoleProvider = roleProvider;
         }
 
         public string MembershipProvider { get; private set; }
+
+        public string RoleProvider { get; private set; }
     }
 }
 
@@ -78,18 +90,13 @@ namespace Microsoft.SharePoint.Administration.Claims
 
     /// <summary>
     /// SharePoint's claims wrapper around the zone's forms membership provider: every call goes to
-    /// the provider named by "SharePoint.FormsClaimsMembershipProvider" (see SPIisSettings).
+    /// the zone's forms membership provider (see SPIisSettings).
     /// </summary>
     public partial class SPClaimsAuthMembershipProvider : MembershipProvider
     {
-        internal static string ConfiguredProviderName
-        {
-            get { return WebConfigurationManager.AppSettings["SharePoint.FormsClaimsMembershipProvider"]; }
-        }
-
         private static MembershipProvider Inner
         {
-            get { return Membership.Providers[ConfiguredProviderName]; }
+            get { return Membership.Providers[SPIisSettings.Zone.FormsClaimsAuthenticationProvider.MembershipProvider]; }
         }
 
         public override string ApplicationName

@@ -215,7 +215,7 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>The zone's settings, read from the site's web.config (see SPIisSettings).</summary>
         public SPIisSettings GetIisSettingsWithFallback(SPUrlZone zone)
         {
-            return new SPIisSettings();
+            return SPIisSettings.Zone;
         }
     }
 

@@ -155,11 +155,12 @@ namespace System.DirectoryServices.AccountManagement
     }
 
     /// <summary>
-    /// Mono's LDAP client (Novell.Directory.Ldap) races its own reader thread when it disconnects
-    /// and now and then throws NullReferenceException from Dispose after the server has already
-    /// closed the connection. Closed right after a reply, the connection's stream can also be read
-    /// by that thread once more, and the ObjectDisposedException on that thread ends the process; so
-    /// entries and searchers of this assembly close a second later, when the reader waits again.
+    /// Mono's LDAP client (Novell.Directory.Ldap) aborts its reader thread when it disconnects a
+    /// live connection, and now and then the Mono runtime crashes on that abort; closed right after
+    /// a reply, the reader may also read the closed stream, which ends the process. So entries and
+    /// searchers of this assembly are closed 8 s later, after the directory server has closed the
+    /// idle connection (idletimeout 4 in stubs/ldap/slapd.conf), when the reader thread has ended by
+    /// itself; the NullReferenceException the client now and then throws from Dispose is ignored.
     /// </summary>
     internal class MonoEntry : DirectoryEntry
     {
@@ -185,7 +186,7 @@ namespace System.DirectoryServices.AccountManagement
 
         private static void Later(Action close)
         {
-            Task.Delay(1000).ContinueWith(task =>
+            Task.Delay(8000).ContinueWith(task =>
             {
                 try
                 {

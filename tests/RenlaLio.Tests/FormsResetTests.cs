@@ -11,8 +11,8 @@ namespace RenlaLio.Tests
     /// <summary>
     /// Job 2: a forms (FBA) account's password reset on the web part, through the zone's membership
     /// provider (Mono's SQLite provider over $RUN_DIR/membership.sqlite). The zone's provider is
-    /// picked in the site's web.config (example/web.config defines one per configuration the
-    /// web part branches on); the settings are saved through Settings.aspx.
+    /// one of example/web.config's (one per configuration the web part branches on), chosen through
+    /// the tests' hook; the settings are saved through Settings.aspx.
     /// </summary>
     public class FormsResetTests : IDisposable
     {
@@ -163,24 +163,10 @@ namespace RenlaLio.Tests
             return new Site();
         }
 
-        /// <summary>
-        /// Names the zone's membership provider in the site's web.config; the site restarts (and so
-        /// forgets its saved settings, which shows on the settings page).
-        /// </summary>
+        /// <summary>Makes the provider the zone's, as Central Administration does (the tests' hook tests/site/ZoneProvider.aspx).</summary>
         static void UseProvider(string name)
         {
-            string config = Path.Combine(Site.RunDir, "site/web.config");
-            string text = File.ReadAllText(config);
-            string changed = Regex.Replace(text, "(SharePoint.FormsClaimsMembershipProvider\" value=\")[^\"]*", "${1}" + name);
-            if (changed != text)
-            {
-                File.WriteAllText(config, changed);
-                Thread.Sleep(1000);
-                for (int i = 0; i < 60 && !new Site().Get("/_layouts/RenlaLio/Settings.aspx").Html.Contains("name=\"RadioClaimsProviderTypes\" value=\"1\" checked"); i++)
-                {
-                    Thread.Sleep(500);
-                }
-            }
+            Assert.Equal(name, new Site().Get("/test/ZoneProvider.aspx?name=" + name).Html.Trim());
         }
 
         /// <summary>The new password as the page shows it (written into the markup as it is).</summary>

@@ -26,9 +26,12 @@ namespace RenlaLio.Tests
 
         static void AssertFormEnabled(Page page, bool enabled)
         {
-            foreach (string name in new[] { "txtUserName", "btnContinue1" })
+            // The field asked for first depends on the saved settings; the button is always there.
+            foreach (string name in new[] { "(txtUserName|txtEmail|txtUsernameOrEmail)", "btnContinue1" })
             {
-                Assert.Equal(enabled, !Regex.Match(page.Html, "<input[^>]*name=\"[^\"]*" + name + "\"[^>]*>").Value.Contains("disabled"));
+                Match input = Regex.Match(page.Html, "<input[^>]*name=\"[^\"]*" + name + "\"[^>]*>");
+                Assert.True(input.Success);
+                Assert.Equal(enabled, !input.Value.Contains("disabled"));
             }
         }
 

@@ -2,8 +2,8 @@
 <%@ Import Namespace="System.Globalization" %>
 <%@ Import Namespace="Microsoft.SharePoint.Administration" %>
 <%--
-    The tests' HOOK, not part of the product nor of the example: tests/run lays it into the example site
-    for a test run only (never example/start). The tests run the site in another process and
+    The tests' HOOK, not part of the product nor of the example: tests/run has example/start link it into the
+    example site (TEST_HOOKS) for a test run only; a plain start never does. The tests run the site in another process and
     use this page to move the START date of the 30-day trial in the farm's property bag (stored the
     way the feature receiver stores it), so the web part's banner can be seen in the trial, after it
     and before it. It writes only the trial start, never a licence key.

@@ -64,14 +64,14 @@ namespace RenlaLio.Layouts.RenlaLio
         }
 
         /// <summary>
-        /// Mono's LDAP client races its own reader thread when a connection is closed right after
-        /// a reply (which can end the process) and now and then throws NullReferenceException from
-        /// Dispose; as in the AccountManagement replacement, the connection is closed a second
-        /// later and that exception is ignored.
+        /// Mono's LDAP client aborts its reader thread when it disconnects a live connection,
+        /// which now and then crashes the runtime, and now and then throws NullReferenceException
+        /// from Dispose; as in the AccountManagement replacement, the connection is closed once
+        /// the server has closed it as idle, and that exception is ignored.
         /// </summary>
         private static void Close(IDisposable disposable)
         {
-            Task.Delay(1000).ContinueWith(task =>
+            Task.Delay(8000).ContinueWith(task =>
             {
                 try
                 {
