@@ -26,7 +26,7 @@ namespace Microsoft.SharePoint.Administration
             get { return _zone ?? (_zone = new SPIisSettings()); }
         }
 
-        internal SPIisSettings()
+        private SPIisSettings()
         {
             AuthenticationSection authentication = (AuthenticationSection)WebConfigurationManager.GetWebApplicationSection("system.web/authentication");
             AuthenticationMode = authentication.Mode;
@@ -36,7 +36,7 @@ namespace Microsoft.SharePoint.Administration
             string membershipProvider = WebConfigurationManager.AppSettings["SharePoint.FormsClaimsMembershipProvider"];
             if (UseClaimsAuthentication && !string.IsNullOrEmpty(membershipProvider))
             {
-                FormsClaimsAuthenticationProvider = new SPFormsAuthenticationProvider(membershipProvider, null);
+                FormsClaimsAuthenticationProvider = new SPFormsAuthenticationProvider(membershipProvider);
             }
         }
 
@@ -65,15 +65,12 @@ namespace Microsoft.SharePoint.Administration
 
     public partial class SPFormsAuthenticationProvider
     {
-        public SPFormsAuthenticationProvider(string membershipProvider, string roleProvider)
+        public SPFormsAuthenticationProvider(string membershipProvider)
         {
             MembershipProvider = membershipProvider;
-            RoleProvider = roleProvider;
         }
 
         public string MembershipProvider { get; private set; }
-
-        public string RoleProvider { get; private set; }
     }
 }
 

@@ -29,7 +29,7 @@ namespace RenlaLio.Tests
         /// </summary>
         static Page Configure(Site site, params string[] changes)
         {
-            var values = Values("TxtDomain", "localhost:" + Environment.GetEnvironmentVariable("LDAP_PORT"), "txtAdminName", "pwadmin",
+            var values = Site.Values("TxtDomain", "localhost:" + Environment.GetEnvironmentVariable("LDAP_PORT"), "txtAdminName", "pwadmin",
                 "txtAdminPassword", "Admin#Pass1", "listEnabled", "0", "listRequiredFields", "0", "checkUseSecurityQuestions", "on",
                 "TxtSecurityQuestion1", "Favourite colour?", "TxtSecurityAnswer1", "extensionAttribute1", "TxtSecurityQuestion2", "",
                 "TxtSecurityAnswer2", "", "TxtSecurityQuestion3", "", "TxtSecurityAnswer3", "", "checkEnableConfirm", "",
@@ -44,26 +44,16 @@ namespace RenlaLio.Tests
             return saved;
         }
 
-        static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var result = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                result[pairs[i]] = pairs[i + 1];
-            }
-            return result;
-        }
-
         /// <summary>Opens the reset page, fills the first view's fields and continues.</summary>
         static Page Identify(Site site, params string[] fields)
         {
-            return site.Post(site.Get(ResetPage), "btnContinue1", Values(fields));
+            return site.Post(site.Get(ResetPage), "btnContinue1", Site.Values(fields));
         }
 
         /// <summary>Identifies the user by name and answers the security question.</summary>
         static Page Answer(Site site, string userName, string answer)
         {
-            return site.Post(Identify(site, "txtUserName", userName), "BtnContinue2", Values("TxtSecureAnswer1", answer));
+            return site.Post(Identify(site, "txtUserName", userName), "BtnContinue2", Site.Values("TxtSecureAnswer1", answer));
         }
 
         static string NewPassword(string text, string before)
@@ -98,7 +88,7 @@ namespace RenlaLio.Tests
             Page page = Identify(site, "txtUserName", "alice");
             Assert.Contains("Favourite colour?", page.Text);
             Assert.Contains("First pet?", page.Text);
-            page = site.Post(page, "BtnContinue2", Values("TxtSecureAnswer1", "blue", "TxtSecureAnswer3", " rex "));
+            page = site.Post(page, "BtnContinue2", Site.Values("TxtSecureAnswer1", "blue", "TxtSecureAnswer3", " rex "));
             Assert.Contains("Mail sent to alice@example.com.", page.Text);
             string mail = Site.WaitForMail("alice@example.com", "Reset " + Run + " for alice");
             Assert.Contains("From: noreply@example.com", mail);
@@ -128,7 +118,7 @@ namespace RenlaLio.Tests
             Assert.Contains("No email address is associated with this username", page.Text);
             Assert.DoesNotContain("txtUserName", page.Html);
             page = Identify(site, "txtEmail", "carol@example.com");
-            site.Post(page, "BtnContinue2", Values("TxtSecureAnswer1", "Red"));
+            site.Post(page, "BtnContinue2", Site.Values("TxtSecureAnswer1", "Red"));
             Assert.NotNull(Site.WaitForMail("carol@example.com", "Confirm " + Run + " Carol White"));
 
             // Both: the e-mail may be any proxy address, compared without case, and must be the user's.
@@ -136,13 +126,13 @@ namespace RenlaLio.Tests
             page = Identify(site, "txtUserName", "alice", "txtEmail", "bob@example.com");
             Assert.Contains("The account and email address that you provided do not match.", page.Text);
             page = Identify(site, "txtUserName", "alice", "txtEmail", "alice.smith@example.com");
-            site.Post(page, "BtnContinue2", Values("TxtSecureAnswer1", "blue"));
+            site.Post(page, "BtnContinue2", Site.Values("TxtSecureAnswer1", "blue"));
             Assert.NotNull(Site.WaitForMail("alice.smith@example.com", "Confirm " + Run + " alice"));
 
             // Either: one field, a name without "@".
             Configure(site, "listRequiredFields", "3", "checkEnableConfirm", "on");
             page = Identify(site, "txtUsernameOrEmail", "bob");
-            site.Post(page, "BtnContinue2", Values("TxtSecureAnswer1", "green"));
+            site.Post(page, "BtnContinue2", Site.Values("TxtSecureAnswer1", "green"));
             Assert.NotNull(Site.WaitForMail("bob@example.com", "Confirm " + Run + " bob"));
         }
 
@@ -164,7 +154,7 @@ namespace RenlaLio.Tests
             // Typed twice and saved.
             Configure(site, "PasswordReceiveType", "RadioReceiveTypeManually");
             page = Answer(site, "carol", "red");
-            page = site.Post(page, "btnSave", Values("txtNewPassword", "Typed#" + Run, "txtNewPassword2", "Typed#" + Run));
+            page = site.Post(page, "btnSave", Site.Values("txtNewPassword", "Typed#" + Run, "txtNewPassword2", "Typed#" + Run));
             Assert.Contains("Your password has been changed.", page.Text);
             Assert.True(Site.DirectoryBinds(Carol, "Typed#" + Run));
         }
@@ -194,26 +184,26 @@ namespace RenlaLio.Tests
             Assert.Contains("You must specify a Username.", Identify(site, "txtUserName", "").Text);
             Assert.Contains("The user account does not exist.", Identify(site, "txtUserName", "nobody").Text);
             Page page = Identify(site, "txtUserName", "carol");
-            page = site.Post(page, "BtnContinue2", Values("TxtSecureAnswer1", "Blue"));
+            page = site.Post(page, "BtnContinue2", Site.Values("TxtSecureAnswer1", "Blue"));
             Assert.Contains("Incorrect username or answer", page.Text);
-            page = site.Post(page, "BtnContinue2", Values("TxtSecureAnswer1", "red"));
+            page = site.Post(page, "BtnContinue2", Site.Values("TxtSecureAnswer1", "red"));
             Assert.Contains("Confirmation e-mail cannot be sent.", page.Text);
 
             // An unknown (or timed-out) token; its link starts a new request.
             page = site.Get(ResetPage + "?resetpassword=" + Guid.NewGuid().ToString("N"));
             Assert.Contains("Your forgotten password request has expired.", page.Text);
             Assert.Matches("__doPostBack = function|function __doPostBack", page.Html);
-            page = site.Post(page, null, Values("__EVENTARGUMENT", "ResetPassword"));
+            page = site.Post(page, null, Site.Values("__EVENTARGUMENT", "ResetPassword"));
             Assert.Contains("txtUserName", page.Html);
 
             // Typed passwords: different, empty, refused by the directory (shorter than 6).
             Configure(site, "PasswordReceiveType", "RadioReceiveTypeManually");
             page = Answer(site, "carol", "red");
-            page = site.Post(page, "btnSave", Values("txtNewPassword", "Typed#One1", "txtNewPassword2", "Typed#Two2"));
+            page = site.Post(page, "btnSave", Site.Values("txtNewPassword", "Typed#One1", "txtNewPassword2", "Typed#Two2"));
             Assert.Contains("Password and Confirm Password don't match", page.Text);
-            page = site.Post(page, "btnSave", Values("txtNewPassword", "", "txtNewPassword2", ""));
+            page = site.Post(page, "btnSave", Site.Values("txtNewPassword", "", "txtNewPassword2", ""));
             Assert.Contains("The new password must meet the requirements of the password policy.", page.Text);
-            page = site.Post(page, "btnSave", Values("txtNewPassword", "abc", "txtNewPassword2", "abc"));
+            page = site.Post(page, "btnSave", Site.Values("txtNewPassword", "abc", "txtNewPassword2", "abc"));
             Assert.Contains("Constraint Violation", page.Text);
             Assert.False(Site.DirectoryBinds(Carol, "abc"));
         }

@@ -25,9 +25,9 @@ namespace RenlaLio.Tests
             string old = Password("formsuser");
             int mails = MailCount();
 
-            Page question = site.Post(site.Get(ResetPage), "btnContinue1", Values("txtUsernameOrEmail", "formsuser@example.com"));
+            Page question = site.Post(site.Get(ResetPage), "btnContinue1", Site.Values("txtUsernameOrEmail", "formsuser@example.com"));
             Assert.Contains("Security Question: Favourite colour?", question.Text);
-            Page done = site.Post(question, "BtnContinue2", Values("TxtSecureAnswer1", "blue"));
+            Page done = site.Post(question, "BtnContinue2", Site.Values("TxtSecureAnswer1", "blue"));
 
             // The provider now holds the password the page shows, not the old one.
             string shown = Shown(done);
@@ -42,8 +42,8 @@ namespace RenlaLio.Tests
         {
             // Retrieval on: the answer is checked with GetPassword, the typed password set with ChangePassword.
             var site = Setup("SqliteMembership", "RadioReceiveTypeManually", "3");
-            Page form = site.Post(Question(site, "formsuser"), "BtnContinue2", Values("TxtSecureAnswer1", "blue"));
-            Page done = site.Post(form, "btnSave", Values("txtNewPassword", "Typed#Pass2", "txtNewPassword2", "Typed#Pass2"));
+            Page form = site.Post(Question(site, "formsuser"), "BtnContinue2", Site.Values("TxtSecureAnswer1", "blue"));
+            Page done = site.Post(form, "btnSave", Site.Values("txtNewPassword", "Typed#Pass2", "txtNewPassword2", "Typed#Pass2"));
             Assert.Contains("Your password has been changed.", done.Text);
             Assert.Equal("Typed#Pass2", Password("formsuser"));
 
@@ -52,7 +52,7 @@ namespace RenlaLio.Tests
             Page settings = site.Get("/_layouts/RenlaLio/Settings.aspx");
             Assert.Matches("id=\"checkEnableConfirm\"[^>]*disabled", settings.Html);
             Assert.Matches("id=\"RadioReceiveTypeManually\"[^>]*disabled", settings.Html);
-            done = site.Post(Question(site, "formsuser"), "BtnContinue2", Values("TxtSecureAnswer1", "blue"));
+            done = site.Post(Question(site, "formsuser"), "BtnContinue2", Site.Values("TxtSecureAnswer1", "blue"));
             Assert.Contains("Your password has been changed.", done.Text);
             string mail = Site.WaitForMail("formsuser@example.com", "Your new password is");
             Assert.Contains("<b> " + Password("formsuser") + " </b>", mail);
@@ -65,7 +65,7 @@ namespace RenlaLio.Tests
             // Without question and confirmation the new password can only go by e-mail: reset.
             var site = Setup("SqliteNoQuestion", "RadioReceiveTypeShowOnPage", "0");
             string old = Password("formsuser");
-            Page done = site.Post(site.Get(ResetPage), "btnContinue1", Values("txtUserName", "formsuser"));
+            Page done = site.Post(site.Get(ResetPage), "btnContinue1", Site.Values("txtUserName", "formsuser"));
             Assert.DoesNotContain("Security Question", done.Text);
             Assert.NotEqual(old, Password("formsuser"));
             Assert.NotNull(Site.WaitForMail("formsuser@example.com", "<b> " + Password("formsuser") + " </b>"));
@@ -73,7 +73,7 @@ namespace RenlaLio.Tests
             // With the confirmation link the page shows it: retrieved, then changed to a generated one.
             site = Setup("SqliteNoQuestionRetrievalOnly", "RadioReceiveTypeShowOnPage", "0", confirm: true);
             old = Password("formsuser");
-            Page sent = site.Post(site.Get(ResetPage), "btnContinue1", Values("txtUserName", "formsuser"));
+            Page sent = site.Post(site.Get(ResetPage), "btnContinue1", Site.Values("txtUserName", "formsuser"));
             Assert.Contains("An email has been sent to formsuser@example.com", sent.Text);
             Assert.Equal(old, Password("formsuser"));
             string link = Regex.Match(Site.WaitForMail("formsuser@example.com", "resetpassword="), "href=\"([^\"]+)\"").Groups[1].Value;
@@ -89,13 +89,13 @@ namespace RenlaLio.Tests
             string old = Password("formsuser");
             foreach (string unknown in new[] { "nobody", "nobody@example.com" })
             {
-                Page refused = site.Post(site.Get(ResetPage), "btnContinue1", Values("txtUsernameOrEmail", unknown));
+                Page refused = site.Post(site.Get(ResetPage), "btnContinue1", Site.Values("txtUsernameOrEmail", unknown));
                 Assert.Contains("The user account does not exist.", refused.Text);
             }
             // A wrong answer (the provider refuses it) and one over 249 characters (refused before the provider).
             foreach (string answer in new[] { "green", new string('b', 250) })
             {
-                Page wrong = site.Post(Question(site, "formsuser"), "BtnContinue2", Values("TxtSecureAnswer1", answer));
+                Page wrong = site.Post(Question(site, "formsuser"), "BtnContinue2", Site.Values("TxtSecureAnswer1", answer));
                 Assert.Contains("Incorrect username or answer", wrong.Text);
                 Assert.Contains("Favourite colour?", wrong.Text);
             }
@@ -107,7 +107,7 @@ namespace RenlaLio.Tests
         {
             var site = Setup("SqliteMembership", "RadioReceiveTypeShowOnPage", "3", unlock: true);
             Db("UPDATE Users SET LastLockedOutDate = '2000-01-01 00:00:00' WHERE Username = 'formsuser'");
-            Page done = site.Post(Question(site, "formsuser"), "BtnContinue2", Values("TxtSecureAnswer1", "blue"));
+            Page done = site.Post(Question(site, "formsuser"), "BtnContinue2", Site.Values("TxtSecureAnswer1", "blue"));
             Assert.Contains("Your new password is:", done.Text);
             // The provider's UnlockUser ran after the reset (it stamps LastLockedOutDate).
             Assert.DoesNotContain("2000-01-01", Db("SELECT LastLockedOutDate FROM Users WHERE Username = 'formsuser'"));
@@ -116,7 +116,7 @@ namespace RenlaLio.Tests
             // for a locked account before the web part gets to UnlockUser.
             Db("UPDATE Users SET IsLockedOut = 1 WHERE Username = 'lockeduser'");
             string locked = Db("SELECT IsLockedOut, Password FROM Users WHERE Username = 'lockeduser'");
-            Page refused = site.Post(Question(site, "lockeduser"), "BtnContinue2", Values("TxtSecureAnswer1", "rex"));
+            Page refused = site.Post(Question(site, "lockeduser"), "BtnContinue2", Site.Values("TxtSecureAnswer1", "rex"));
             Assert.Contains("Incorrect username or answer", refused.Text);
             Assert.Equal(locked, Db("SELECT IsLockedOut, Password FROM Users WHERE Username = 'lockeduser'"));
         }
@@ -131,19 +131,9 @@ namespace RenlaLio.Tests
 
         static Page Question(Site site, string user)
         {
-            Page question = site.Post(site.Get(ResetPage), "btnContinue1", Values("txtUsernameOrEmail", user));
+            Page question = site.Post(site.Get(ResetPage), "btnContinue1", Site.Values("txtUsernameOrEmail", user));
             Assert.Contains("Security Question:", question.Text);
             return question;
-        }
-
-        static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                values[pairs[i]] = pairs[i + 1];
-            }
-            return values;
         }
 
         /// <summary>
@@ -153,7 +143,7 @@ namespace RenlaLio.Tests
         static Site Setup(string provider, string receiveType, string requiredFields, bool confirm = false, bool unlock = false)
         {
             UseProvider(provider);
-            var values = Values("listEnabled", "0", "listRequiredFields", requiredFields, "PasswordReceiveType", receiveType,
+            var values = Site.Values("listEnabled", "0", "listRequiredFields", requiredFields, "PasswordReceiveType", receiveType,
                 "checkEnableConfirm", confirm.ToString().ToLowerInvariant(), "CheckUnlockAccount", unlock.ToString().ToLowerInvariant(),
                 "TxtNewPassword", "Your new password is: <b> $NEWPASSWORD$ </b>", "txtEmailBody_NewPsw", "Your new password is: <b> $NEWPASSWORD$ </b>",
                 "checkSendEmail_PswChanged", "true", "txtEmailSubject_PswChanged", "Password Changed",
@@ -177,8 +167,7 @@ namespace RenlaLio.Tests
 
         static int MailCount()
         {
-            string log = Path.Combine(Site.RunDir, "smtp.log");
-            return File.Exists(log) ? Regex.Matches(File.ReadAllText(log), "MESSAGE FOLLOWS").Count : 0;
+            return Site.Mails().Length - 1;
         }
 
         /// <summary>The raw text of the mails sent after the first <paramref name="count"/> ones.</summary>
@@ -188,7 +177,7 @@ namespace RenlaLio.Tests
             for (int i = 0; i < 50 && mails.Length <= count + 1; i++)
             {
                 Thread.Sleep(100);
-                mails = Regex.Split(File.ReadAllText(Path.Combine(Site.RunDir, "smtp.log")), "-+ MESSAGE FOLLOWS -+");
+                mails = Site.Mails();
             }
             return string.Join("\n", mails, count + 1, Math.Max(0, mails.Length - count - 1));
         }

@@ -103,11 +103,9 @@ namespace RenlaLio.Tests
         /// <summary>Waits for a mail to the address in the SMTP server's output and returns it (headers and body).</summary>
         public static string WaitForMail(string to, string contains = null)
         {
-            string log = Path.Combine(RunDir, "smtp.log");
             for (int i = 0; i < 100; i++)
             {
-                string text = File.Exists(log) ? ReadShared(log) : "";
-                var mails = Regex.Split(text, "-+ MESSAGE FOLLOWS -+");
+                string[] mails = Mails();
                 for (int m = mails.Length - 1; m > 0; m--)
                 {
                     string mail = mails[m];
@@ -120,6 +118,24 @@ namespace RenlaLio.Tests
                 Thread.Sleep(100);
             }
             return null;
+        }
+
+        /// <summary>The SMTP server's output split at each mail: what precedes the first mail, then each mail.</summary>
+        public static string[] Mails()
+        {
+            string log = Path.Combine(RunDir, "smtp.log");
+            return Regex.Split(File.Exists(log) ? ReadShared(log) : "", "-+ MESSAGE FOLLOWS -+");
+        }
+
+        /// <summary>A dictionary of the name, value pairs.</summary>
+        public static Dictionary<string, string> Values(params string[] pairs)
+        {
+            var values = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                values[pairs[i]] = pairs[i + 1];
+            }
+            return values;
         }
 
         /// <summary>The mail's headers and its body, decoded where the body is base64.</summary>

@@ -11,7 +11,7 @@
     void Page_Load(object sender, EventArgs e)
     {
         SPIisSettings zone = SPWebApplication.Lookup(Request.Url).GetIisSettingsWithFallback(SPUrlZone.Default);
-        zone.FormsClaimsAuthenticationProvider = new SPFormsAuthenticationProvider(Request.QueryString["name"], null);
+        zone.FormsClaimsAuthenticationProvider = new SPFormsAuthenticationProvider(Request.QueryString["name"]);
         Response.ContentType = "text/plain";
         Response.Write(zone.FormsClaimsAuthenticationProvider.MembershipProvider);
     }
