@@ -88,9 +88,9 @@ namespace Microsoft.SharePoint.Utilities
             return result.ToString();
         }
 
-        public static string HtmlEncode(Guid value)
+        public static string UrlKeyValueEncode(Guid keyOrValueToEncode)
         {
-            return HttpUtility.HtmlEncode(value.ToString("B").ToUpperInvariant());
+            return UrlKeyValueEncode(keyOrValueToEncode.ToString("B").ToUpperInvariant());
         }
     }
 

@@ -188,7 +188,7 @@ namespace RenlaLio.Tests
         }
 
         [Fact]
-        public void ProductXmlRoundTripsExceptItsDescription()
+        public void ProductXmlRoundTrips()
         {
             var product = new Product
             {
@@ -205,8 +205,7 @@ namespace RenlaLio.Tests
             Assert.True(copy.Commercial);
             Assert.False(copy.LicenseManager);
             Assert.Equal("/i.png", copy.IconPath);
-            // Written as "Description" but read as "ProductDescription".
-            Assert.Equal("", copy.ProductDescription);
+            Assert.Equal("About", copy.ProductDescription);
 
             doc.DocumentElement["Product"].RemoveChild(doc.DocumentElement["Product"]["SolutionId"]);
             Assert.Throws<ProductLicenceException>(() => Product.Deserialize(doc.DocumentElement["Product"]));

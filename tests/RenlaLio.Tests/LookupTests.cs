@@ -129,7 +129,11 @@ namespace RenlaLio.Tests
             Page page = site.Get(Link(site.Get(Form), "Convert a column"));
             string columns = Regex.Match(page.Html, "<select name=\"([^\"]*)\"[^>]*>\\s*<option[^>]*>\\(Select a column\\)").Groups[1].Value;
             Assert.DoesNotContain(">City<", page.Html);
-            Page converted = site.Post(page, "BtnConvert", new Dictionary<string, string> { { columns, "Home_x0020_town" } });
+            // The button is enabled once a column is picked.
+            Assert.Matches("<input[^>]*BtnConvert\"[^>]*disabled", page.Html);
+            Page picked = site.Post(page, null, new Dictionary<string, string> { { columns, "Home_x0020_town" } });
+            Assert.DoesNotMatch("<input[^>]*BtnConvert\"[^>]*disabled", picked.Html);
+            Page converted = site.Post(picked, "BtnConvert");
             Assert.Contains("Field=Home_x0020_town", converted.Url);
             Assert.Contains("Field Type=\"CommonLookup\" DisplayName=\"Home town\"", converted.Text);
 
@@ -177,6 +181,20 @@ namespace RenlaLio.Tests
             Assert.Equal("<IsNull><FieldRefName='City'/></IsNull>", Flat(QueryBuilder.BuildQueryOperand(city, new SPFieldLookupValueCollection(), QueryBuilder.ArithmeticOperator.Eq, true)));
             Assert.Equal("<IsNotNull><FieldRefName='Code'/></IsNotNull>", Flat(QueryBuilder.BuildQueryOperand(code, null, QueryBuilder.ArithmeticOperator.Neq, true)));
             Assert.Equal("<Eq><FieldRef Name='Rank'/><Value Type='Number'>1</Value></Eq>", QueryBuilder.BuildQueryOperand(list.Fields["Rank"], true, QueryBuilder.ArithmeticOperator.Eq, true));
+
+            // Values are XML text, numbers and dates in the invariant and ISO forms whatever the culture.
+            Assert.Contains(">R&amp;D &lt;1&gt;<", QueryBuilder.BuildQueryOperand(code, "R&D <1>", QueryBuilder.ArithmeticOperator.Eq));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains(">1.5<", QueryBuilder.BuildQueryOperand(list.Fields["Rank"], 1.5m, QueryBuilder.ArithmeticOperator.Eq, true));
+                Assert.Contains(">2020-03-05T10:30:00<", QueryBuilder.BuildQueryOperand(code, new DateTime(2020, 3, 5, 10, 30, 0), QueryBuilder.ArithmeticOperator.Eq, true));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -217,6 +235,7 @@ namespace RenlaLio.Tests
             Assert.Equal(4, Regex.Matches(twoWords, "<And>").Count);
             Assert.Equal(3, Regex.Matches(twoWords, "<Or>").Count);
             Assert.Contains("<And><Contains><FieldRef Name='Title'/><Value Type='Text'>New</Value></Contains><Contains><FieldRef Name='Code'/><Value Type='Text'>York</Value></Contains></And>", twoWords);
+            Assert.Equal(twoWords, search("Title|Code", "New, York"));
             // More than three words: the three longest.
             string fourWords = search("Title|Code", "a bbb cc dddd");
             Assert.DoesNotContain(">a<", fourWords);
@@ -231,6 +250,29 @@ namespace RenlaLio.Tests
             Assert.False(SearchQueryBuilder.IsFieldSupportSearch(list.Fields["City"]));
             ((SPFieldNumber)list.Fields["Rank"]).ShowAsPercentage = true;
             Assert.False(SearchQueryBuilder.IsFieldSupportSearch(list.Fields["Rank"]));
+        }
+
+        [Fact]
+        public void ColumnHelpersReadValuesByEitherNameAndWriteStagedAttributesAndChoices()
+        {
+            SPList list = NewList();
+            list.Fields.Add("Home town", SPFieldType.Text, false);
+            SPListItem item = list.Items.Add();
+            item["Home town"] = "Rome";
+            item.Update();
+            Assert.Equal("Rome", CommonLookupPickerDialog.GetFieldValue(item, "Home town"));
+            Assert.Equal("Rome", CommonLookupPickerDialog.GetFieldValue(item, "Home_x0020_town"));
+
+            // A column not saved yet keeps its attributes for this request; one it has not set reads empty.
+            var staged = new CommonFieldHelper(new SPFieldText(list.Fields, "Text", "Staged"));
+            staged.SetFieldAttributeValue("MaxLength", 40);
+            Assert.Equal("40", staged.GetFieldAttributeValue("MaxLength"));
+            Assert.Equal("", staged.GetFieldAttributeValue("Format"));
+
+            // Choices go into the saved schema, even when it has no CHOICES yet.
+            var choices = new System.Collections.Specialized.StringCollection { "Red", "Blue" };
+            new CommonFieldHelper(list.Fields["Code"]).SetFieldChoicesValue(choices);
+            Assert.Contains("<CHOICES><CHOICE>Red</CHOICE><CHOICE>Blue</CHOICE></CHOICES>", list.Fields["Code"].SchemaXml);
         }
 
         [Fact]

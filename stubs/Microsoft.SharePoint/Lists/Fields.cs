@@ -611,6 +611,12 @@ namespace Microsoft.SharePoint
             return Find(fieldName, false) != null;
         }
 
+        /// <summary>The field of this display or internal name.</summary>
+        public SPField GetField(string strName)
+        {
+            return this[strName];
+        }
+
         public SPField GetFieldByInternalName(string strName)
         {
             SPField found = Find(strName, true);

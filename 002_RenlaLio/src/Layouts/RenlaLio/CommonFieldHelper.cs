@@ -1,5 +1,6 @@
 namespace RenlaLio.Layouts.RenlaLio {
 	using System;
+	using System.Collections.Concurrent;
 	using System.Collections.Generic;
 	using System.Collections.Specialized;
 	using System.Globalization;
@@ -61,13 +62,13 @@ namespace RenlaLio.Layouts.RenlaLio {
 		private List<FieldProperty> _fieldCustomPropertyNames = null;
 		private bool _fieldUpdating = false;
 		/// <summary>
-		/// These static maps are shared across requests and are not synchronized. Entries stay
+		/// These static maps are shared across requests, so they are concurrent ones. Entries stay
 		/// until AfterUpdate removes them for the same ContextId.
 		/// </summary>
-		private static Dictionary<int, Dictionary<string, object>> staticFieldAttributeList = new Dictionary<int, Dictionary<string, object>>();
-		private static Dictionary<int, StringCollection> staticFieldChoices = new Dictionary<int, StringCollection>();
-		private static Dictionary<int, KeyValuePair<string, string>> staticFieldValidations = new Dictionary<int, KeyValuePair<string, string>>();
-		private static Dictionary<int, Dictionary<string, object>> staticPropertyList = new Dictionary<int, Dictionary<string, object>>();
+		private static ConcurrentDictionary<int, Dictionary<string, object>> staticFieldAttributeList = new ConcurrentDictionary<int, Dictionary<string, object>>();
+		private static ConcurrentDictionary<int, StringCollection> staticFieldChoices = new ConcurrentDictionary<int, StringCollection>();
+		private static ConcurrentDictionary<int, KeyValuePair<string, string>> staticFieldValidations = new ConcurrentDictionary<int, KeyValuePair<string, string>>();
+		private static ConcurrentDictionary<int, Dictionary<string, object>> staticPropertyList = new ConcurrentDictionary<int, Dictionary<string, object>>();
 		#endregion
 
 		public delegate string GetFieldValueAsTextDelegate();
@@ -94,10 +95,10 @@ namespace RenlaLio.Layouts.RenlaLio {
 
 			TryCatch.Run(delegate {
 				int contId = ContextId;
-				if (staticPropertyList.ContainsKey(contId)) staticPropertyList.Remove(contId);
-				if (staticFieldAttributeList.ContainsKey(contId)) staticFieldAttributeList.Remove(contId);
-				if (staticFieldChoices.ContainsKey(contId)) staticFieldChoices.Remove(contId);
-				if (staticFieldValidations.ContainsKey(contId)) staticFieldValidations.Remove(contId);
+				if (staticPropertyList.ContainsKey(contId)) staticPropertyList.TryRemove(contId, out _);
+				if (staticFieldAttributeList.ContainsKey(contId)) staticFieldAttributeList.TryRemove(contId, out _);
+				if (staticFieldChoices.ContainsKey(contId)) staticFieldChoices.TryRemove(contId, out _);
+				if (staticFieldValidations.ContainsKey(contId)) staticFieldValidations.TryRemove(contId, out _);
 
 				Init();
 			});
@@ -128,8 +129,8 @@ namespace RenlaLio.Layouts.RenlaLio {
 
 		/// <summary>
 		/// Applies staged attributes, choices and validation to a single XML copy and saves it
-		/// once. For a site column, OnDemand and None attributes are removed so that they do not
-		/// reach the site schema.
+		/// once. For a site column, Always attributes are written too, and OnDemand and None
+		/// attributes are removed so that they do not reach the site schema.
 		/// </summary>
 		private void ConfigureSchemaXml() {
 			XmlNode xmlField = GetXmlField();
@@ -159,6 +160,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 			if (Field.ParentList != null) {
 				CopyFieldPropertiesToAttributes(Field, xmlField);
 			} else {
+				CopyFieldPropertiesToAttributes(Field, xmlField);
 				RemoveFieldPropertyAttributes(Field, xmlField);
 			}
 
@@ -221,9 +223,9 @@ namespace RenlaLio.Layouts.RenlaLio {
 			} 
 			
 			if (staticFieldAttributeList.ContainsKey(ContextId)) {
-				// The indexer throws KeyNotFoundException if this context staged other attributes
-				// but not attrName.
-				object val = staticFieldAttributeList[ContextId][attrName];
+				// An attribute this context did not stage reads as empty.
+				object val;
+				staticFieldAttributeList[ContextId].TryGetValue(attrName, out val);
 				if (val != null) {
 					sVal = ToFieldAttributeValue(val);
 }
@@ -407,7 +409,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 				SetFieldAttributeValue(xmlField, attrName, attrValue);
 				UpdateXMLSchema(xmlField);
 			} else {
-				if (!staticFieldAttributeList.ContainsKey(ContextId)) staticFieldAttributeList.Add(ContextId, new Dictionary<string, object>());
+				if (!staticFieldAttributeList.ContainsKey(ContextId)) staticFieldAttributeList.TryAdd(ContextId, new Dictionary<string, object>());
 				staticFieldAttributeList[ContextId][attrName] = attrValue;
 			}
 		}
@@ -445,7 +447,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 				UpdateXMLSchema(xmlField);
 			} else {
 				if (!staticFieldChoices.ContainsKey(ContextId)) {
-					staticFieldChoices.Add(ContextId, choices);
+					staticFieldChoices.TryAdd(ContextId, choices);
 				} else {
 					staticFieldChoices[ContextId] = choices;
 				}
@@ -479,7 +481,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 			} else {
 				KeyValuePair<string, string> kvp = new KeyValuePair<string, string>(formula, message);
 				if (!staticFieldValidations.ContainsKey(ContextId)) {
-					staticFieldValidations.Add(ContextId, kvp);
+					staticFieldValidations.TryAdd(ContextId, kvp);
 				} else {
 					staticFieldValidations[ContextId] = kvp;
 				}
@@ -525,7 +527,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 
 		public void SetPropertyValue(string propertyName, object propertyValue, bool newField) {
 			if (newField) {
-				if (!staticPropertyList.ContainsKey(ContextId)) staticPropertyList.Add(ContextId, new Dictionary<string, object>());
+				if (!staticPropertyList.ContainsKey(ContextId)) staticPropertyList.TryAdd(ContextId, new Dictionary<string, object>());
 				staticPropertyList[ContextId][propertyName] = propertyValue;
 			} else {
 				if (this.Properties != null) this.Properties[propertyName] = propertyValue;

@@ -53,7 +53,7 @@ namespace RenlaLio.Layouts.RenlaLio
             foreach (DataRow row in ((CommonLookupField) base.Field).DataSource.Table.Rows)
             {
                 object valueFieldObj = row["ValueField"];
-                if (valueFieldObj != null)
+                if (valueFieldObj != null && valueFieldObj != DBNull.Value)
                 {
                     int valueField = (int) valueFieldObj;
                     if (valueField == itemId)

@@ -83,7 +83,7 @@ namespace RenlaLio.Layouts.RenlaLio
         }
 
         /// <summary>
-        /// Get the field value by the field internal name.
+        /// Get the field value by the field internal or display name.
         /// </summary>
         /// <param name="item">The SPListItem object that contains the specified field</param>
         /// <param name="fieldName">The internal name or display name of the field</param>
@@ -97,7 +97,7 @@ namespace RenlaLio.Layouts.RenlaLio
             }
 
             value = item[fieldName].ToString();
-            SPFieldType type = item.Fields.GetFieldByInternalName(fieldName).Type;
+            SPFieldType type = item.Fields.GetField(fieldName).Type;
 
             if (type == SPFieldType.Lookup)
             {

@@ -24,14 +24,14 @@ namespace RenlaLio.Layouts.RenlaLio
             // Sends the browser to the field edit page for the converted column.
             // SPUtility.Redirect ends the current response, so nothing after this call in the
             // request runs.
-            SPUtility.Redirect( string.Format( "{0}/_layouts/FldEditEx.aspx?List={1}&Field={2}", List.ParentWeb.Url, SPHttpUtility.HtmlEncode( List.ID ), field.InternalName ), SPRedirectFlags.None, HttpContext.Current );
+            SPUtility.Redirect( string.Format( "{0}/_layouts/FldEditEx.aspx?List={1}&Field={2}", List.ParentWeb.Url, SPHttpUtility.UrlKeyValueEncode( List.ID ), field.InternalName ), SPRedirectFlags.None, HttpContext.Current );
         }
 
         protected virtual void AfterFieldConvertedToCustomColumn( SPField field )
         {
             // Sends the browser back to the list settings page, since the column now has a type
             // this class does not edit.
-            SPUtility.Redirect( string.Format( "{0}/_layouts/listedit.aspx?List={1}", List.ParentWeb.Url, SPHttpUtility.HtmlEncode( List.ID ) ), SPRedirectFlags.None, HttpContext.Current );
+            SPUtility.Redirect( string.Format( "{0}/_layouts/listedit.aspx?List={1}", List.ParentWeb.Url, SPHttpUtility.UrlKeyValueEncode( List.ID ) ), SPRedirectFlags.None, HttpContext.Current );
         }
 
         protected internal virtual bool CanFieldBeConvertedToCysaRixColumn( SPField field )

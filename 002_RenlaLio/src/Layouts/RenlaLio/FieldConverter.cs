@@ -138,7 +138,7 @@ namespace RenlaLio.Layouts.RenlaLio
                 {
                     // The button starts disabled until a real column is picked, and the onchange
                     // script keeps it in step on the client.
-                    _btnConvert.Attributes["disabled"] = 0 < _columns.SelectedIndex ? "" : "disabled";
+                    if ( 0 < _columns.SelectedIndex ) _btnConvert.Attributes.Remove( "disabled" ); else _btnConvert.Attributes["disabled"] = "disabled";
                     _columns.Attributes["onchange"] = string.Format( "document.getElementById('{0}').disabled = ( 0 < this.selectedIndex ) ? '' : 'disabled';", _btnConvert.ClientID );
                 }
             } );

@@ -296,8 +296,8 @@ namespace RenlaLio.Layouts.RenlaLio
         public static SPFieldCollection GetFieldCollection(SPField field, HttpRequest request, bool bAllowSiteColumns)
         {
             // Tried in order: the field's own list, the current context list, the content type
-            // from the request, then the web's site columns. Returns null only when there is no
-            // request.
+            // from the request, then the web's site columns when bAllowSiteColumns is set. Else
+            // returns null.
             SPFieldCollection fields = null;
 
             if (field != null && field.ParentList != null)
@@ -324,8 +324,8 @@ namespace RenlaLio.Layouts.RenlaLio
             }
 
 
-            // Site columns are the last fallback, whatever the bAllowSiteColumns flag says.
-            return FieldUtility.GetWebSiteColumns(null);
+            // Site columns are the last fallback, when bAllowSiteColumns allows them.
+            return bAllowSiteColumns ? FieldUtility.GetWebSiteColumns(null) : fields;
         }
 
         /// <summary>
@@ -512,12 +512,9 @@ namespace RenlaLio.Layouts.RenlaLio
         /// <param name="contextHttp"></param>
         public static ArrayList SortFields(SPFieldCollection fields, HttpContext context)
         {
-            // The context web is disposed once the sort is done, so the returned list must not
-            // hold on to it.
-            using (SPWeb contextWeb = SPControl.GetContextWeb(context))
-            {
-                return UnsecuredLayoutsPageBase.SortFields(fields, contextWeb.Locale);
-            }
+            // The context web belongs to the request, so it is not disposed here.
+            SPWeb contextWeb = SPControl.GetContextWeb(context);
+            return UnsecuredLayoutsPageBase.SortFields(fields, contextWeb.Locale);
 
         }
 

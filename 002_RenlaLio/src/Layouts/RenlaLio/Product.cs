@@ -22,9 +22,7 @@ namespace RenlaLio.Layouts.RenlaLio
             {
                 result.ProductCode = node.GetChildValue("Code");
                 result.ProductName = node.GetChildValue("Name");
-                // This reads "ProductDescription", but Serialize writes "Description", so the
-                // description does not come back after a round trip.
-                result.ProductDescription = node.GetChildValue("ProductDescription");
+                result.ProductDescription = node.GetChildValue("Description");
                 result.ProductVersion = node.GetChildValue("Version");
                 result.SolutionName = node.GetChildValue("Solution");
                 result.SolutionId = new Guid(node.GetChildValue("SolutionId"));

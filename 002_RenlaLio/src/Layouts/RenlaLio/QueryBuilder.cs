@@ -2,6 +2,8 @@ using System;
 
 
 using System.Collections.Generic;
+using System.Globalization;
+using System.Security;
 using System.Web.UI.WebControls;
 
 using Microsoft.SharePoint;
@@ -325,7 +327,7 @@ namespace RenlaLio.Layouts.RenlaLio
                                 nameOperator,
                                 field.InternalName,
                                 field.Type.ToString(),
-                                fieldValue
+                                SecurityElement.Escape(fieldValue)
                             );
             }
 
@@ -356,7 +358,7 @@ namespace RenlaLio.Layouts.RenlaLio
                                     arithmeticOperator,
                                     field.InternalName,
                                     field.Type.ToString(),
-                                    fieldValue
+                                    SecurityElement.Escape(fieldValue)
                                 );
                 }
             }
@@ -567,7 +569,7 @@ namespace RenlaLio.Layouts.RenlaLio
                                             arithmeticOperator,
                                             field.InternalName,
                                             fieldType,
-                                            fieldValue.ToString()
+                                            fieldValue is DateTime ? ((DateTime)fieldValue).ToString("s", CultureInfo.InvariantCulture) : SecurityElement.Escape(Convert.ToString(fieldValue, CultureInfo.InvariantCulture))
                                         );
                     }
                 }

@@ -19,10 +19,11 @@ namespace RenlaLio.Layouts.RenlaLio
 
         internal static string SubstituteArgumentValues(string format, params object[] values)
         {
-            for (int i = 0; i < values.Length; i++)
+            // From the last argument down, so "%1" does not also replace the start of "%10".
+            for (int i = values.Length - 1; format != null && i >= 0; i--)
             {
                 string substring = "%" + (i + 1).ToString(CultureInfo.InvariantCulture);
-                format = format.Replace(substring, values[i].ToString());
+                format = format.Replace(substring, Convert.ToString(values[i]));
             }
             return format;
         }

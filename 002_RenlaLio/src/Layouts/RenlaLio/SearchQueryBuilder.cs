@@ -188,11 +188,11 @@ namespace RenlaLio.Layouts.RenlaLio {
 			private static string[] GetSearchWords(string searchValue) {
 				string[] aSearchWords = null;
 
-				// Runs of spaces are collapsed, but commas and semicolons next to each other still
-				// produce empty words.
+				// Runs of spaces are collapsed, and separators next to each other produce no empty
+				// words.
 				searchValue = Regex.Replace(searchValue, @"( )+", " ");
 
-				string[] aTmpSearchWords = searchValue.Split(SearchQueryOperand.SeparateWordsSymbols);
+				string[] aTmpSearchWords = searchValue.Split(SearchQueryOperand.SeparateWordsSymbols, StringSplitOptions.RemoveEmptyEntries);
 				// More than three words are cut to the three longest, since CompareStringLength
 				// sorts in descending order of length.
 				if (aTmpSearchWords.Length > 3) {

@@ -103,14 +103,14 @@ namespace RenlaLio.Layouts.RenlaLio
 
         /// <summary>
         /// The directory admin password is kept in view state so it survives postbacks without
-        /// being written back into the password box. Reads assume the entry exists:
-        /// LoadClientSettings sets it on the first load, and BtnReset sets it to empty.
+        /// being written back into the password box. LoadClientSettings sets it on the first load,
+        /// and BtnReset sets it to empty; a missing or null entry reads as empty.
         /// </summary>
         public string AdminPassword
         {
             get
             {
-                return this.ViewState["AdminPassword"].ToString();
+                return Convert.ToString(this.ViewState["AdminPassword"]);
             }
             set
             {

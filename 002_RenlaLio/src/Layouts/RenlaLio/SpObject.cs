@@ -606,10 +606,10 @@ namespace RenlaLio.Layouts.RenlaLio
                         }
                         catch (SPException) { }
                         // Touching Name forces the file to load, so a missing file surfaces here
-                        // as FileNotFoundException instead of later.
+                        // as FileNotFoundException instead of later. A lookup that threw leaves none.
                         try //to trigger exceptions 
                         {
-                            var c = _file.Name;
+                            var c = _file?.Name;
                         }
                         catch (FileNotFoundException ex)
                         {
@@ -667,7 +667,7 @@ namespace RenlaLio.Layouts.RenlaLio
                             catch (SPException) { }
                             try //to trigger exceptions 
                             {
-                                var c = _folder.Name;
+                                var c = _folder?.Name;
                             }
                             catch (FileNotFoundException ex)
                             {

@@ -32,7 +32,7 @@ namespace RenlaLio.Layouts.RenlaLio
         Trusted_For_Delegation = 0x80000,
         Not_Delegated = 0x100000,
         Use_DES_Key_Only = 0x200000,
-        Dont_Require_PreAuth = 0x4000000,
+        Dont_Require_PreAuth = 0x400000,
         Password_Expired = 0x800000,
         Trusted_To_Authenticate_For_Delegation =0x1000000,
         PartialSecretsAccount = 0x04000000
