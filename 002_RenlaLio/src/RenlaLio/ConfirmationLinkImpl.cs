@@ -92,30 +92,30 @@ namespace RenlaLio.RenlaLio
             }
             // dt is inserted first in the query, e.g. page.aspx?resetpassword=abc becomes
             // page.aspx?dt=<ticks>&resetpassword=abc.
-            String paramsPart = url.Substring(0, indexOfQuestionMark + 1);
+            String pathPart = url.Substring(0, indexOfQuestionMark + 1);
             String queryPart = url.Substring(indexOfQuestionMark + 1);
-            return paramsPart + appendParam + "&" + queryPart;
+            return pathPart + appendParam + "&" + queryPart;
         }
 
         public static void GetSavedUserConfirmationData(String key, out String userName, out String answer)
         {
             userName = String.Empty;
             answer = String.Empty;
-            object obj2 = HttpContext.Current.Cache[key];
-            if (obj2 != null)
+            object cachedEntry = HttpContext.Current.Cache[key];
+            if (cachedEntry != null)
             {
                 // A plain string holds only the user name; a two-item array holds the name and the
                 // encrypted answer.
-                if (obj2 is string)
+                if (cachedEntry is string)
                 {
-                    userName = (string)obj2;
+                    userName = (string)cachedEntry;
                 }
-                else if (obj2 is string[])
+                else if (cachedEntry is string[])
                 {
-                    string[] objArray = (string[])obj2;
-                    userName = objArray[0];
-                    string str2 = objArray[1];
-                    answer = string.IsNullOrEmpty(str2) ? string.Empty : ADSecureString.Decrypt(str2);
+                    string[] nameAndAnswer = (string[])cachedEntry;
+                    userName = nameAndAnswer[0];
+                    string encryptedAnswer = nameAndAnswer[1];
+                    answer = string.IsNullOrEmpty(encryptedAnswer) ? string.Empty : ADSecureString.Decrypt(encryptedAnswer);
                 }
             }
         }
@@ -144,8 +144,8 @@ namespace RenlaLio.RenlaLio
             }
             else
             {
-                string str2 = ADSecureString.Encrypt(answer);
-                value = new string[] { userName, str2 };
+                string encryptedAnswer = ADSecureString.Encrypt(answer);
+                value = new string[] { userName, encryptedAnswer };
             }
             // Entries expire 24 hours after saving and are never evicted early for memory
             // pressure; Add keeps any existing entry under the same key.
