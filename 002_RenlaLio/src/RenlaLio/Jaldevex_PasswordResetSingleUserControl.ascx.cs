@@ -37,7 +37,7 @@ namespace RenlaLio.RenlaLio
         int licenseMatched = 0;
         SPFarm frm = SPFarm.Local;
         string licenselink = "";
-        TextInfo myTI = new CultureInfo("en-US", false).TextInfo;
+        TextInfo enUsTextInfo = new CultureInfo("en-US", false).TextInfo;
         ScriptManager scriptManager = new ScriptManager();
         private PasswordResetWebPart _webpart;
         private ProviderManager _providerManager;
@@ -402,13 +402,13 @@ namespace RenlaLio.RenlaLio
 
             for (int i = 0; i < 4; i++)
             {
-                int random2 = NextRandom(random, passwordLength);
+                int swapIndex = NextRandom(random, passwordLength);
 
-                if (i != random2)
+                if (i != swapIndex)
                 {
                     char currentChar = chars[i];
-                    chars[i] = chars[random2];
-                    chars[random2] = currentChar;
+                    chars[i] = chars[swapIndex];
+                    chars[swapIndex] = currentChar;
                 }
             }
 
@@ -435,11 +435,11 @@ namespace RenlaLio.RenlaLio
             //try to get next view
             for (int next = (int)currentView + 1; next <= (int)EPasswordResetView.SuccessMessage; next++)
             {
-                EPasswordResetView nextVw = (EPasswordResetView)next;
-                switch (nextVw)
+                EPasswordResetView candidateView = (EPasswordResetView)next;
+                switch (candidateView)
                 {
                     case EPasswordResetView.FillInField:
-                        nextView = nextVw;
+                        nextView = candidateView;
                         break;
                     case EPasswordResetView.SecureQuestions:
                         // Display QA when it is enabled
@@ -448,10 +448,10 @@ namespace RenlaLio.RenlaLio
                             case EPasswordResetAuthentication.Windows:
                             case EPasswordResetAuthentication.FBAwithLDAP:
                             default:
-                                if (Settings.UseADSecurityQuestions) nextView = nextVw;
+                                if (Settings.UseADSecurityQuestions) nextView = candidateView;
                                 break;
                             case EPasswordResetAuthentication.FBA:
-                                if (ProviderManager.FBAProvider.RequiresQuestionAndAnswer) nextView = nextVw;
+                                if (ProviderManager.FBAProvider.RequiresQuestionAndAnswer) nextView = candidateView;
                                 break;
                         };
                         break;
@@ -462,12 +462,12 @@ namespace RenlaLio.RenlaLio
                             {
                                 case EPasswordResetAuthentication.Windows:
                                 case EPasswordResetAuthentication.FBAwithLDAP:
-                                    nextView = nextVw;
+                                    nextView = candidateView;
                                     break;
                                 case EPasswordResetAuthentication.FBA:
                                     if (PasswordResetSettings.SupportConfirmationEmail(ProviderManager.FBAProvider))
                                     {
-                                        nextView = nextVw;
+                                        nextView = candidateView;
                                     }
                                     break;
                             }
@@ -477,11 +477,11 @@ namespace RenlaLio.RenlaLio
                     case EPasswordResetView.ConfirmationFeedback:
                         if (Settings.PswConfirm_Enabled)
                         {
-                            nextView = nextVw;
+                            nextView = candidateView;
                         }
                         break;
                     default:
-                        nextView = nextVw;
+                        nextView = candidateView;
                         break;
 
                 }
@@ -1031,8 +1031,8 @@ namespace RenlaLio.RenlaLio
                         }
                     }
 
-                    var aUser = AccountManager.GetUserByName(provider, userName);
-                    if (aUser == null)
+                    var membershipUser = AccountManager.GetUserByName(provider, userName);
+                    if (membershipUser == null)
                     {
                         _isValid = false;
                         _errorMessage = Jaldevex_PasswordReset.ErrorMsg_UserDoesNotExist;
@@ -1041,10 +1041,10 @@ namespace RenlaLio.RenlaLio
                     {
                         if (provider.RequiresQuestionAndAnswer)
                         {
-                            FBAPasswordQuestion = aUser.PasswordQuestion;
+                            FBAPasswordQuestion = membershipUser.PasswordQuestion;
                         }
 
-                        if (requiredFields == EPasswordResetRequiredFields.UsernameAndEmail && !string.Equals(txtEmail.Text.Trim(), aUser.Email, StringComparison.OrdinalIgnoreCase))
+                        if (requiredFields == EPasswordResetRequiredFields.UsernameAndEmail && !string.Equals(txtEmail.Text.Trim(), membershipUser.Email, StringComparison.OrdinalIgnoreCase))
                         {
                             _isValid = false;
                             _errorMessage = Jaldevex_PasswordReset.ErrorMsg_UsernameAndEmailAreNotMatch;
@@ -1052,7 +1052,7 @@ namespace RenlaLio.RenlaLio
 
                         if (string.IsNullOrEmpty(userEmail))
                         {
-                            userEmail = aUser.Email;
+                            userEmail = membershipUser.Email;
                         }
                     }
                     break;
