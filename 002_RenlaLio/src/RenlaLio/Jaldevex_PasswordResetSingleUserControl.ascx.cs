@@ -47,7 +47,7 @@ namespace RenlaLio.RenlaLio
         {
             get
             {
-                EPasswordResetView view = (EPasswordResetView)ControlUtility.GetViewStateValue(ViewState, "ActiveView", -1);
+                EPasswordResetView view = (EPasswordResetView)ControlUtility.GetViewStateValue(ViewState, "ActiveView", (int)EPasswordResetView.None);
                 if (view == EPasswordResetView.None)
                 {
                     view = ParentWebPart.ShowForgotPassword ? EPasswordResetView.ForgotPasswordLink : EPasswordResetView.FillInField;
@@ -56,7 +56,7 @@ namespace RenlaLio.RenlaLio
             }
             set
             {
-                ControlUtility.SetViewStateValue(ViewState, "ActiveView", (int)value, -1);
+                ControlUtility.SetViewStateValue(ViewState, "ActiveView", (int)value, (int)EPasswordResetView.None);
                 EnsureChildControls();
                 EnsureActiveView();
             }
