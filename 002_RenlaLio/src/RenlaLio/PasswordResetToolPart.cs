@@ -24,7 +24,7 @@ namespace RenlaLio.RenlaLio
             
             HostWebPart.ShowForgotPassword = _radioShowLink.Checked;
 
-            HostWebPart.ForgotPasswordLinkText = _radioShowLink.Checked && !string.IsNullOrEmpty(_txtLinkText.Text) ? _txtLinkText.Text : "Forgot Password?";
+            HostWebPart.ForgotPasswordLinkText = _radioShowLink.Checked && !string.IsNullOrEmpty(_txtLinkText.Text) ? _txtLinkText.Text : PasswordResetWebPart.DEFAULT_ForgotPasswordLinkText;
 
             HostWebPart.PasswordReset.ActiveView = EPasswordResetView.None;
 
