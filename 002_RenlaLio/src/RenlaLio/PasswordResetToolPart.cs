@@ -55,7 +55,7 @@ namespace RenlaLio.RenlaLio
 
             _txtLinkText = new TextBox();
             _txtLinkText.ID = "txtLinkText";
-            _txtLinkText.Text = HostWebPart.ForgotPasswordLinkText.ToString();
+            _txtLinkText.Text = HostWebPart.ForgotPasswordLinkText;
             _txtLinkText.CssClass = "UserInput";
             _txtLinkText.Width = Unit.Pixel(200);
 
