@@ -166,22 +166,19 @@ namespace RenlaLio.RenlaLio
                         {
                             case EPasswordResetRequiredFields.Username:
                                 {
-                                    string userName = txtUserName.Text;
-                                    ValidateUserName(userName);
+                                    ValidateUserName(txtUserName.Text);
                                     break;
                                 }
                             case EPasswordResetRequiredFields.UsernameAndEmail:
                                 {
-                                    string userName = txtUserName.Text;
-                                    ValidateUserName(userName);
+                                    ValidateUserName(txtUserName.Text);
                                     break;
                                 }
                         }
 
                         if (requiredFields == EPasswordResetRequiredFields.Email || requiredFields == EPasswordResetRequiredFields.UsernameAndEmail)
                         {
-                            string userEmail = txtEmail.Text;
-                            ValidateUserEmail(userEmail);
+                            ValidateUserEmail(txtEmail.Text);
                         }
 
                         if (_isValid)
@@ -647,8 +644,7 @@ namespace RenlaLio.RenlaLio
                         var bcc = Settings.PswConfirm_EmailBcc;
                         if (global::RenlaLio.Layouts.RenlaLio.Utility.Email.SendEmail(UserEmail, "", bcc, subject, body, Settings.EmailFrom, web))
                         {
-                            var message = keys.ReplaceKeys(Settings.PswConfirm_Message);
-                            LblConfirmSuccess.Text = message;
+                            LblConfirmSuccess.Text = keys.ReplaceKeys(Settings.PswConfirm_Message);
                             LblConfirmSuccess.Visible = true;
                         }
                         else
@@ -858,8 +854,7 @@ namespace RenlaLio.RenlaLio
             switch (Settings.PasswordReceiveType)
             {
                 case EPasswordReceiveType.ViaWebPart:
-                    var onWPMessage = keys.ReplaceKeys(Settings.PasswordReceiveViaWebPartMessage);
-                    LiteralPasswordReceiveViaWebPart.Text = onWPMessage;
+                    LiteralPasswordReceiveViaWebPart.Text = keys.ReplaceKeys(Settings.PasswordReceiveViaWebPartMessage);
                     break;
                 case EPasswordReceiveType.ViaEmail:
                     var subject = keys.ReplaceKeys(Settings.PswReset_EmailSubject);
@@ -872,8 +867,7 @@ namespace RenlaLio.RenlaLio
                     }
                     else
                     {
-                        var onEmailMessage = keys.ReplaceKeys(Settings.PswReset_Message);
-                        LiteralPasswordReceiveViaEmail.Text = onEmailMessage;
+                        LiteralPasswordReceiveViaEmail.Text = keys.ReplaceKeys(Settings.PswReset_Message);
                         LiteralPasswordReceiveViaEmail.Visible = true;
                     }
                     break;
