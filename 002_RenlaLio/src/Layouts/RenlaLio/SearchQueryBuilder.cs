@@ -195,10 +195,10 @@ namespace RenlaLio.Layouts.RenlaLio {
 				string[] aTmpSearchWords = searchValue.Split(SearchQueryOperand.SeparateWordsSymbols, StringSplitOptions.RemoveEmptyEntries);
 				// More than three words are cut to the three longest, since CompareStringLength
 				// sorts in descending order of length.
-				if (aTmpSearchWords.Length > 3) {
+				if (aTmpSearchWords.Length > MaximumSearchWords) {
 					Array.Sort<string>(aTmpSearchWords, CompareStringLength);
-					aSearchWords = new string[3];
-					for (int i = 0; i < 3; ++i) {
+					aSearchWords = new string[MaximumSearchWords];
+					for (int i = 0; i < MaximumSearchWords; ++i) {
 						aSearchWords[i] = aTmpSearchWords[i];
 					}
 					return aSearchWords;
