@@ -263,8 +263,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 
 		public int GetIntegerPropertyValue(string propertyName, int defValue) {
 			string sVal = (string)GetPropertyValue(propertyName);
-			int nVal = ConvertUtility.ConvertStringToInteger(sVal, defValue);
-			return nVal;
+			return ConvertUtility.ConvertStringToInteger(sVal, defValue);
 		}
 
 		public bool GetIsFieldInitialized() {
@@ -462,12 +461,12 @@ namespace RenlaLio.Layouts.RenlaLio {
 			} else {
 				xmlChoices = xmlField.OwnerDocument.CreateElement("CHOICES");
 				// ImportNode makes a copy, so xmlChoices is pointed at the appended copy.
-				xmlChoices = xmlField.AppendChild(xmlField.OwnerDocument.ImportNode((XmlNode)xmlChoices, true));
+				xmlChoices = xmlField.AppendChild(xmlField.OwnerDocument.ImportNode(xmlChoices, true));
 			}
 
 			foreach (string choice in choices) {
 				XmlElement xmlChoice = xmlField.OwnerDocument.CreateElement("CHOICE");
-				XmlNode newNode = xmlField.OwnerDocument.ImportNode((XmlNode)xmlChoice, true);
+				XmlNode newNode = xmlField.OwnerDocument.ImportNode(xmlChoice, true);
 				xmlChoices.AppendChild(newNode);
 				newNode.InnerText = choice;
 			}
