@@ -177,8 +177,8 @@ namespace RenlaLio.Layouts.RenlaLio {
 				XmlNode xmlField = GetXmlField(fieldHost);
 
 				bool bUpdateSchema = false;
-				SPWeb webFarm = list.ParentWeb;
-				using (SPWeb web = webFarm.Site.OpenWeb(webFarm.ID)) {
+				SPWeb parentWeb = list.ParentWeb;
+				using (SPWeb web = parentWeb.Site.OpenWeb(parentWeb.ID)) {
 					SPList fieldList = web.Lists[list.ID];
 					SPField field = fieldList.Fields[fieldHost.Id];
 					if (field is ICommonColumn) {
