@@ -87,13 +87,13 @@ namespace RenlaLio.Layouts.RenlaLio
             // exact match wins.
             for (int i = 0; i < foundItems.Count; i++)
             {
-                SPListItem foundItem_ = foundItems[i];
-                object objValue = foundItem_[field.Id];
+                SPListItem candidate = foundItems[i];
+                object objValue = candidate[field.Id];
                 if( objValue != null )
                 {
                     if (valueToFind.Equals(String.Format("{0}", objValue)))
                     {
-                        foundItem = foundItem_;
+                        foundItem = candidate;
                         break;
                     }
                 }
@@ -132,7 +132,7 @@ namespace RenlaLio.Layouts.RenlaLio
 
         private List<PickerEntity> ResolveErrorBySearch(SPWeb web, SPList list, SPField field, Object unresolvedText)
         {
-            List<PickerEntity> query = new List<PickerEntity>();
+            List<PickerEntity> matches = new List<PickerEntity>();
             SPQuery caml = PickerData.GetFilterQuery();
             caml.ViewFields = String.Format("\r\n<FieldRef Name='{0}'/>\r\n<FieldRef Name='{1}'/>", "ID", PickerData.FieldName);
             SPListItemCollection items = list.GetItems(caml);
@@ -148,12 +148,12 @@ namespace RenlaLio.Layouts.RenlaLio
                         // under the current culture; empty values are skipped.
                         if (itemName.StartsWith((String)unresolvedText, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            query.Add(GetEntity(item));
+                            matches.Add(GetEntity(item));
                         }
                     }
                 }
             }
-            return query;
+            return matches;
         }
 
         internal void SetCustomProperty(CommonLookupPickerData pickerData)
