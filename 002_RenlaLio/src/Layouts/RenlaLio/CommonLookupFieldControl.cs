@@ -71,9 +71,9 @@ namespace RenlaLio.Layouts.RenlaLio
             TryCatch.Run(delegate {
                 if (base.Page.IsPostBack && ((this.m_tbx != null) && (this.m_dropList == null)))
                 {
-                    string str = base.Page.Request.Form[base.UniqueID + "$Lookup"];
+                    string postedId = base.Page.Request.Form[base.UniqueID + "$Lookup"];
                     int id = -1;
-                    if (!string.IsNullOrEmpty(str) && int.TryParse(str, out id) && (0 < id))
+                    if (!string.IsNullOrEmpty(postedId) && int.TryParse(postedId, out id) && (0 < id))
                     {
                         this.m_tbx.Text = this.GetItemTextFromDataSource(id);
                     }
