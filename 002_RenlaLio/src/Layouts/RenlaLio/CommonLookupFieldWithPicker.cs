@@ -67,9 +67,7 @@ namespace RenlaLio.Layouts.RenlaLio
                     if (value is SPFieldLookupValueCollection)
                     {
                         SPFieldLookupValueCollection values = value as SPFieldLookupValueCollection;
-                        // SPFieldLookupValueCollection derives from List<SPFieldLookupValue>, so
-                        // this cast holds.
-                        foreach (SPFieldLookupValue itemValue in (List<SPFieldLookupValue>)values)
+                        foreach (SPFieldLookupValue itemValue in values)
                         {
                             PickerEntity entity = this.lookupEditor.GetEntityById(itemValue.LookupId);
                             if (entity != null)
