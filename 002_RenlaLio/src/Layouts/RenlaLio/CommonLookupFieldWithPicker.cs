@@ -39,9 +39,9 @@ namespace RenlaLio.Layouts.RenlaLio
                 this.lookupEditor.ValidatorEnabled = true;
                 this.Controls.Add(this.lookupEditor);
 
-                CommonLookupPickerData gridData = ((CommonLookupField) Field).ToPickerData();
+                CommonLookupPickerData pickerData = ((CommonLookupField) Field).ToPickerData();
                 
-                this.lookupEditor.SetCustomProperty(gridData);
+                this.lookupEditor.SetCustomProperty(pickerData);
                 this.lookupEditor.MultiSelect = this.AllowMultipleValues;
             });
         }
