@@ -30,8 +30,7 @@ namespace RenlaLio.Layouts.RenlaLio
 
         protected void GetDeleteBehaviorInternal(out bool bCascadeDeleteChecked, out bool bRestrictDeleteChecked, out bool bEnforceRI, out bool bIsRelationship)
         {
-            bool check = base.Page.IsPostBack;
-            if (!check)
+            if (!base.Page.IsPostBack)
             {
                 SPRelationshipDeleteBehavior deleteBehavior;
                 if (fldLookup == null)
@@ -42,10 +41,9 @@ namespace RenlaLio.Layouts.RenlaLio
                 {
                     deleteBehavior = fldLookup.RelationshipDeleteBehavior;
                 }
-                SPRelationshipDeleteBehavior behavior = deleteBehavior;
-                bEnforceRI = behavior != SPRelationshipDeleteBehavior.None;
-                bCascadeDeleteChecked = behavior == SPRelationshipDeleteBehavior.Cascade;
-                bRestrictDeleteChecked = (behavior == SPRelationshipDeleteBehavior.Restrict) || !bEnforceRI;
+                bEnforceRI = deleteBehavior != SPRelationshipDeleteBehavior.None;
+                bCascadeDeleteChecked = deleteBehavior == SPRelationshipDeleteBehavior.Cascade;
+                bRestrictDeleteChecked = (deleteBehavior == SPRelationshipDeleteBehavior.Restrict) || !bEnforceRI;
                 bool relationship;
                 if (fldLookup == null)
                 {
@@ -91,8 +89,7 @@ namespace RenlaLio.Layouts.RenlaLio
                     restrictChecked = false;
                 }
                 bRestrictDeleteChecked = restrictChecked;
-                check = bEnforceRI;
-                if (!check)
+                if (!bEnforceRI)
                 {
                     bRestrictDeleteChecked = true;
                 }
