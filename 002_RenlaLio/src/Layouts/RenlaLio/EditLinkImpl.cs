@@ -13,14 +13,14 @@ namespace RenlaLio.Layouts.RenlaLio
     /// </summary>
     public class EditLinkImpl
     {
-        private DropDownList _list;
+        private DropDownList _dropDown;
         private BaseFieldControl _lookupFieldConrol;
         private TextBox _text;
 
-        public EditLinkImpl(BaseFieldControl lookupField, DropDownList list, TextBox text)
+        public EditLinkImpl(BaseFieldControl lookupFieldControl, DropDownList dropDown, TextBox text)
         {
-            _lookupFieldConrol = lookupField;
-            _list = list;
+            _lookupFieldConrol = lookupFieldControl;
+            _dropDown = dropDown;
             _text = text;
         }
 
@@ -69,9 +69,9 @@ namespace RenlaLio.Layouts.RenlaLio
 
                     // The drop-down needs its onchange hooked so the link follows the selection.
                     // The new handler runs first and any existing handler is kept after it.
-                    if (null == ctrl && null != _list)
+                    if (null == ctrl && null != _dropDown)
                     {
-                        ctrl = _list;
+                        ctrl = _dropDown;
 
                         string dropDownChange = ctrl.Attributes["onchange"];
 
