@@ -177,11 +177,9 @@ namespace RenlaLio.Layouts.RenlaLio
                     }
                     else
                     {
-                        CommonLookupField.OpenLookupWebDelegate fnListLookupDelegate = null;
                         SPFieldLookupValue valueLookup = null;
                         if (value != null)
                         {
-                            TryCatch.RunCode r = null;
                             string strVal = value.ToString();
 
                             // if field is lookup, the value could also be taxonomy field
@@ -194,13 +192,12 @@ namespace RenlaLio.Layouts.RenlaLio
                             
                             if (!string.IsNullOrEmpty(strVal))
                             {
-                                if (r == null) r = delegate()
-                                {
-                                    valueLookup = new SPFieldLookupValue(strVal);
-                                };
                                 // A string that does not parse leaves valueLookup null, so the
                                 // value becomes null.
-                                TryCatch.RunWithoutException(r);
+                                TryCatch.RunWithoutException(delegate()
+                                {
+                                    valueLookup = new SPFieldLookupValue(strVal);
+                                });
                            }
                         }
 
@@ -209,7 +206,7 @@ namespace RenlaLio.Layouts.RenlaLio
                         if (refreshLookupValue && valueLookup != null && (valueLookup.LookupId > 0 && string.IsNullOrEmpty(valueLookup.LookupValue))
                         )
                         {
-                            if (fnListLookupDelegate == null) fnListLookupDelegate = delegate(SPWeb web, SPList list, SPField fieldTarget)
+                            CommonLookupField.OpenLookupWeb((SPFieldLookup)field, delegate(SPWeb web, SPList list, SPField fieldTarget)
                             {
                                 // Reads the lookup target column of item LookupId; when that
                                 // column is null the value keeps its empty text.
@@ -218,8 +215,7 @@ namespace RenlaLio.Layouts.RenlaLio
                                 {
                                     valueLookup = new SPFieldLookupValue(valueLookup.LookupId, val.ToString());
                                 }
-                            };
-                            CommonLookupField.OpenLookupWeb((SPFieldLookup)field, fnListLookupDelegate);
+                            });
                         }
                         // For a single lookup the result is always an SPFieldLookupValue, or null
                         // when nothing could be parsed.
