@@ -72,9 +72,9 @@ namespace RenlaLio.Layouts.RenlaLio
 
                     // DataSource rows must have an int "ValueField" and a string "TextField", or
                     // these casts throw.
-                    int number = (int)dataRowView["ValueField"];
+                    int itemId = (int)dataRowView["ValueField"];
 
-                    string idValue = number.ToString(CultureInfo.InvariantCulture);
+                    string idValue = itemId.ToString(CultureInfo.InvariantCulture);
 
                     string textValue = (string)dataRowView["TextField"];
 
@@ -89,9 +89,9 @@ namespace RenlaLio.Layouts.RenlaLio
 
                         multiLookupPicker.AddItem(idValue, textValue, " ", " ");
 
-                        if (this.ItemIds.Contains(number))
+                        if (this.ItemIds.Contains(itemId))
                         {
-                            selectedItems[number] = textValue;
+                            selectedItems[itemId] = textValue;
                         }
                     }
                 }
