@@ -101,7 +101,7 @@ namespace RenlaLio.Layouts.RenlaLio
                 //
                 //  >>> BUTTON
                 //
-                HtmlTableCell cell2 = IsNewField ? AddCell(_table.Rows[0]) : AddRowWithCell();
+                HtmlTableCell buttonCell = IsNewField ? AddCell(_table.Rows[0]) : AddRowWithCell();
 
                 _btnConvert = new Button();
                 _btnConvert.ID = "BtnConvert";
@@ -114,7 +114,7 @@ namespace RenlaLio.Layouts.RenlaLio
                 _btnConvert.Attributes["onclick"] = string.Format("return confirm('{0}')", _params.Convert_ConfirmMessage);
 
 
-                cell2.Controls.Add(_btnConvert);
+                buttonCell.Controls.Add(_btnConvert);
 
                 Controls.Add(_table);
             });
