@@ -47,8 +47,8 @@ namespace RenlaLio.Layouts.RenlaLio
         /// </summary>
         protected virtual SPField ConvertFieldTo( SPField field, string newType )
         {
-            var wrapper = new CommonFieldHelper( field );
-            wrapper.SetFieldAttributeValue( "Type", newType );
+            var helper = new CommonFieldHelper( field );
+            helper.SetFieldAttributeValue( "Type", newType );
             field.Update();
 
             return field;
