@@ -533,7 +533,7 @@ namespace RenlaLio.Layouts.RenlaLio
                 {
                     // Only Eq and IsNull map to IsNull. Every other operator, including Neq or
                     // Contains, becomes IsNotNull.
-                    string nameSrOperator
+                    string nameNullOperator
                         = arithmeticOperator == QueryBuilder.ArithmeticOperator.Eq
                             ||
                             arithmeticOperator == QueryBuilder.ArithmeticOperator.IsNull
@@ -549,7 +549,7 @@ namespace RenlaLio.Layouts.RenlaLio
                         = string.Format
                                     (
                                         fieldOperandFormat,
-                                        nameSrOperator,
+                                        nameNullOperator,
                                         field.InternalName
                                     );
                 }
