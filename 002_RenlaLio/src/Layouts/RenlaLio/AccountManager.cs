@@ -62,12 +62,12 @@ namespace RenlaLio.Layouts.RenlaLio
                     return membershipProviderType;
                 }
 
-                string logOnStatue = fbaMembershipInfo[1];
+                string providerName = fbaMembershipInfo[1];
                 string fbaUserName = fbaMembershipInfo[2];
                 MembershipProvider membershipProvider = null;
-                if (!string.IsNullOrEmpty(logOnStatue) && !string.IsNullOrEmpty(fbaUserName))
+                if (!string.IsNullOrEmpty(providerName) && !string.IsNullOrEmpty(fbaUserName))
                 {
-                    membershipProvider = ProviderManager.GetMembershipProvider(logOnStatue);
+                    membershipProvider = ProviderManager.GetMembershipProvider(providerName);
                     if (null != membershipProvider)
                     {
                         // A lookup failure is swallowed: the type is still reported and
