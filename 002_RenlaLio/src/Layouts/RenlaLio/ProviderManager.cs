@@ -45,11 +45,11 @@ namespace RenlaLio.Layouts.RenlaLio
                 // yields the error message and false.
                 if (settings.UseFormsClaimsAuthenticationProvider)
                 {
-                    string membershipProvider = settings.FormsClaimsAuthenticationProvider.MembershipProvider;
-                    _provider = GetMembershipProvider(membershipProvider);
+                    string providerName = settings.FormsClaimsAuthenticationProvider.MembershipProvider;
+                    _provider = GetMembershipProvider(providerName);
                     if (_provider == null)
                     {
-                        errorMessage = String.Format("Cannot find '{0}' membership provider.", membershipProvider);
+                        errorMessage = String.Format("Cannot find '{0}' membership provider.", providerName);
                         return result;
                     }
                     else
@@ -99,15 +99,15 @@ namespace RenlaLio.Layouts.RenlaLio
         /// An empty or null name returns the first provider that is not the claims wrapper; names
         /// match case-insensitively.
         /// </summary>
-        internal static MembershipProvider GetMembershipProvider(String membershipProvider)
+        internal static MembershipProvider GetMembershipProvider(String providerName)
         {
             foreach (MembershipProvider provider in Membership.Providers)
             {
                 // SPClaimsAuthMembershipProvider is not FBA provider
                 if (!(provider is SPClaimsAuthMembershipProvider))
                 {
-                    if (String.IsNullOrEmpty(membershipProvider) ||
-                        String.Equals(membershipProvider, provider.Name, StringComparison.OrdinalIgnoreCase))
+                    if (String.IsNullOrEmpty(providerName) ||
+                        String.Equals(providerName, provider.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         return provider;
                     }
