@@ -538,7 +538,7 @@ namespace RenlaLio.Layouts.RenlaLio
         private EPasswordResetAuthentication GetCurrentAuthentication()
         {
 
-            var dataType = EPasswordResetAuthentication.None;
+            var authentication = EPasswordResetAuthentication.None;
 
             if (ProviderManager.AuthenticationMode == System.Web.Configuration.AuthenticationMode.Windows)
                 return EPasswordResetAuthentication.Windows;
@@ -546,9 +546,9 @@ namespace RenlaLio.Layouts.RenlaLio
 
             if (ProviderManager.AuthenticationMode == System.Web.Configuration.AuthenticationMode.Forms)
             {
-                dataType = (EPasswordResetAuthentication)ConvertUtility.ConvertStringToInteger(RadioClaimsProviderTypes.SelectedValue, 0);
+                authentication = (EPasswordResetAuthentication)ConvertUtility.ConvertStringToInteger(RadioClaimsProviderTypes.SelectedValue, 0);
             }
-            return dataType;
+            return authentication;
         }
 
         protected void Page_Load(object sender, EventArgs e)
