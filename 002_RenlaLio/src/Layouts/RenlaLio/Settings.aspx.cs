@@ -679,13 +679,13 @@ namespace RenlaLio.Layouts.RenlaLio
                     }
                     if (iisSettings.UseFormsClaimsAuthenticationProvider)
                     {
-                        string memberShipProviderName;
-                        bool isUsedLdap;
-                        var provider = ProviderManager.EnsureMembershipProvider(false, out isUsedLdap, out memberShipProviderName);
-                        // A forms provider is listed only when EnsureMembershipProvider reports
-                        // LDAP use. Its class name then decides between the LDAP and plain forms
+                        string errorMessage;
+                        bool providerFound;
+                        var provider = ProviderManager.EnsureMembershipProvider(false, out providerFound, out errorMessage);
+                        // A forms provider is listed only when EnsureMembershipProvider finds
+                        // one. Its class name then decides between the LDAP and plain forms
                         // entries.
-                        if (isUsedLdap)
+                        if (providerFound)
                         {
                             if (string.Equals(provider.GetType().Name, "LdapMembershipProvider", StringComparison.InvariantCultureIgnoreCase))
                             {
