@@ -438,7 +438,7 @@ namespace RenlaLio.Layouts.RenlaLio
 
             EPasswordReceiveType passwordReceiveType = EPasswordReceiveType.ViaEmail;
 
-            bool isQuestionRequired = false;
+            bool isEmailForced = false;
             bool disableManuallySet = false;
 
             switch (auth)
@@ -448,13 +448,13 @@ namespace RenlaLio.Layouts.RenlaLio
                     // For directory sign-in, a user must be identified by security questions or a
                     // confirmation email. With neither, the new password is forced to be sent by
                     // email.
-                    isQuestionRequired = !checkUseSecurityQuestions.Checked && !checkEnableConfirm.Checked;
+                    isEmailForced = !checkUseSecurityQuestions.Checked && !checkEnableConfirm.Checked;
                     break;
                 case EPasswordResetAuthentication.FBA:
                     MembershipProvider provider = ProviderManager.FBAProvider;
                     // For forms sign-in, a missing provider, or one without question and answer
                     // and no confirmation email, also forces email delivery.
-                    isQuestionRequired = (provider == null || (!provider.RequiresQuestionAndAnswer && !checkEnableConfirm.Checked));
+                    isEmailForced = (provider == null || (!provider.RequiresQuestionAndAnswer && !checkEnableConfirm.Checked));
                     // Manual setting is refused when there is no provider, or when the provider
                     // requires question and answer but cannot retrieve passwords. This matches the
                     // rule OnPreRender uses to disable that radio.
@@ -466,7 +466,7 @@ namespace RenlaLio.Layouts.RenlaLio
 
             // The order of these tests is the precedence. A forced email wins over any radio. A
             // manual choice that is not allowed falls through to the ViaEmail default set above.
-            if(isQuestionRequired)
+            if(isEmailForced)
             {
                 passwordReceiveType = EPasswordReceiveType.ViaEmail;
             }
