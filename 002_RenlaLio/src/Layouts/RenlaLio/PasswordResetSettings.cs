@@ -22,7 +22,7 @@ namespace RenlaLio.Layouts.RenlaLio
         private const string PROPERTY_DEFAULT_EmailBcc = "";
         private const string PROPERTY_DEFAULT_EmailFrom = "noreply@company.com";
         private const bool PROPERTY_DEFAULT_Enabled = true;
-        private const int PROPERTY_DEFAULT_PasswordReceiveType = 1;
+        private const EPasswordReceiveType PROPERTY_DEFAULT_PasswordReceiveType = EPasswordReceiveType.ViaEmail;
         private const string PROPERTY_DEFAULT_PasswordReceiveViaWebPart = "Your new password is: $NEWPASSWORD$";
         private const string PROPERTY_DEFAULT_PswChanged_EmailBody_Format = "<p>Greetings!</p>\r\n<p>Your password has been changed. If you did not change your password, please contact administrator immediately to avoid any security issues.</p>\r\n<p>You cannot reply to this email.<p>";
         private const string PROPERTY_DEFAULT_PswChanged_EmailSubject = "Password Changed";
