@@ -555,11 +555,11 @@ namespace RenlaLio.Layouts.RenlaLio
         /// </summary>
         public PasswordResetSettings()
        {
-           SPSite _site = SPContext.Current.Site;
+           SPSite site = SPContext.Current.Site;
 
            // The key embeds the zone, so each zone of a web application keeps its own settings
            // set.
-           _propertyKey = String.Format("{0}_Jaldevex_PasswordReset_", _site.Zone);
+           _propertyKey = String.Format("{0}_Jaldevex_PasswordReset_", site.Zone);
        }
 
         /// <summary>
