@@ -48,8 +48,7 @@ namespace RenlaLio.Layouts.RenlaLio
         {
             // The whole days left, cut toward zero: 36 hours gives 1 and minus 36 hours gives -1.
             // This assumes the expiry date is in UTC.
-            int result = ( dtExpirationDate - DateTime.UtcNow ).Days;
-            return result;
+            return ( dtExpirationDate - DateTime.UtcNow ).Days;
 
         }
 
