@@ -14,7 +14,7 @@ namespace RenlaLio.Layouts.RenlaLio
     {
         private const char OBJECT_SEPARATOR = '|';
 
-        private ISPObjectFactory _objectSerializer;
+        private ISPObjectFactory _objectFactory;
 
         private Guid _siteID = Guid.Empty;
 
@@ -46,11 +46,11 @@ namespace RenlaLio.Layouts.RenlaLio
         {
             if (!String.IsNullOrEmpty(serialisedString))
             {
-                foreach (string objXML in serialisedString.Split(OBJECT_SEPARATOR))
+                foreach (string entry in serialisedString.Split(OBJECT_SEPARATOR))
                 {
-                    if (!String.IsNullOrEmpty(objXML))
+                    if (!String.IsNullOrEmpty(entry))
                     {
-                        Add(objXML);
+                        Add(entry);
                     }
                 }
             }
@@ -63,9 +63,9 @@ namespace RenlaLio.Layouts.RenlaLio
         public string Serialize()
         {
             StringBuilder output = new StringBuilder();
-            foreach (string itemXml in this)
+            foreach (string entry in this)
             {
-                output.Append(itemXml + OBJECT_SEPARATOR);
+                output.Append(entry + OBJECT_SEPARATOR);
             }
 
             return output.ToString();
@@ -145,11 +145,11 @@ namespace RenlaLio.Layouts.RenlaLio
         {
             get
             {
-                if (_objectSerializer == null)
+                if (_objectFactory == null)
                 {
-                    _objectSerializer = new SPObjectFactory();
+                    _objectFactory = new SPObjectFactory();
                 }
-                return _objectSerializer;
+                return _objectFactory;
             }
         }
 
