@@ -466,10 +466,10 @@ namespace RenlaLio.Layouts.RenlaLio
                         break;
 
                     case ESPObjectType.SPWeb:
-                        var configuredWeb = SPUtility.MapWebToIcon(Web);
-                        if (configuredWeb != null)
+                        var webIcon = SPUtility.MapWebToIcon(Web);
+                        if (webIcon != null)
                         {
-                            _iconUrl = SPObject.ConcatUrls("/_layouts/images/", (string)configuredWeb.First);
+                            _iconUrl = SPObject.ConcatUrls("/_layouts/images/", (string)webIcon.First);
                         }
                         else
                         {
