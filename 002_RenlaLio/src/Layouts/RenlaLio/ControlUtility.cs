@@ -42,20 +42,20 @@ namespace RenlaLio.Layouts.RenlaLio
             AddItemToDropDown(ddlList, items, value);
         }
 
-        public static void AddItemToDropDown(ListControl ddlList, List<ListItem> str, string value)
+        public static void AddItemToDropDown(ListControl ddlList, List<ListItem> items, string value)
         {
-            AddItemToDropDown(ddlList, str, value, true);
+            AddItemToDropDown(ddlList, items, value, true);
         }
 
-        public static void AddItemToDropDown(ListControl ddlList, List<ListItem> str, string value, bool sort)
+        public static void AddItemToDropDown(ListControl ddlList, List<ListItem> items, string value, bool sort)
         {
-            if (str.Count > 0)
+            if (items.Count > 0)
             {
                 if (sort)
                 {
-                    str.Sort((item1, item2) => item1.Text.CompareTo(item2.Text));
+                    items.Sort((item1, item2) => item1.Text.CompareTo(item2.Text));
                 }
-                ddlList.Items.AddRange(str.ToArray());
+                ddlList.Items.AddRange(items.ToArray());
                 SetDropDownSelectedValue(ddlList, value);
             }
         }
@@ -72,18 +72,18 @@ namespace RenlaLio.Layouts.RenlaLio
 
         public static ArrayList BuildPeoplePickerEntries(List<string> accounts)
         {
-            ArrayList al = new ArrayList();
+            ArrayList entries = new ArrayList();
             if (accounts != null)
             {
                 foreach (string userLogin in accounts)
                 {
-                    PickerEntity pe = new PickerEntity {
+                    PickerEntity entry = new PickerEntity {
                         Key = userLogin.Trim()
                     };
-                    al.Add(pe);
+                    entries.Add(entry);
                 }
             }
-            return al;
+            return entries;
         }
 
         public static List<ListItem> CloneListItems(List<ListItem> items)
