@@ -11,7 +11,7 @@ namespace RenlaLio.Layouts.RenlaLio
 
         private static string GetAssemblyProductAttribute(Assembly assembly)
         {
-            string nameSpace = "";
+            string assemblyName = "";
             // Prefers the product attribute; otherwise uses the text before the first comma of the
             // full name, the simple assembly name.
             object[] productAttribute = assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false);
@@ -20,12 +20,12 @@ namespace RenlaLio.Layouts.RenlaLio
                 return ((AssemblyProductAttribute)productAttribute[0]).Product;
             }
 
-            string fn = assembly.FullName;
-            if (!string.IsNullOrEmpty(fn))
+            string fullName = assembly.FullName;
+            if (!string.IsNullOrEmpty(fullName))
             {
-                nameSpace = fn.Split(',')[0];
+                assemblyName = fullName.Split(',')[0];
             }
-            return nameSpace;
+            return assemblyName;
         }
 
         public static void Run(RunCode runCode)
