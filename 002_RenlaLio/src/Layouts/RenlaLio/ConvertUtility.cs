@@ -247,18 +247,18 @@ namespace RenlaLio.Layouts.RenlaLio
                 {
                     // List values can come as "datetime;#" followed by the value; the prefix is
                     // removed before parsing.
-                    string Separator = "datetime;#";
-                    string Value = datetime.ToString();
-                    if (!string.IsNullOrEmpty(Value) && Value.IndexOf( Separator ) == 0)
+                    string prefix = "datetime;#";
+                    string text = datetime.ToString();
+                    if (!string.IsNullOrEmpty(text) && text.IndexOf( prefix ) == 0)
                     {
-                        Value = Value.Substring( Separator.Length );
+                        text = text.Substring( prefix.Length );
                     }
 
                     try
                     {
                         // The list's ISO XML date format is tried first. DateTime.TryParse with
                         // the current thread culture is the fallback.
-                        value = Microsoft.SharePoint.Utilities.SPUtility.CreateSystemDateTimeFromXmlDataDateTimeFormat( Value );
+                        value = Microsoft.SharePoint.Utilities.SPUtility.CreateSystemDateTimeFromXmlDataDateTimeFormat( text );
                         result = true;
                     }
                     catch
@@ -267,7 +267,7 @@ namespace RenlaLio.Layouts.RenlaLio
 
                     if (!result)
                     {
-                        if (DateTime.TryParse( Value, out value ))
+                        if (DateTime.TryParse( text, out value ))
                         {
                             result = true;
                         }
