@@ -19,7 +19,7 @@ namespace RenlaLio.Layouts.RenlaLio
         {
             // With no web, the current SPContext is used. This returns null outside a SharePoint
             // request.
-            return GetCurrentNumberFormatInfo((SPWeb)null);
+            return GetCurrentNumberFormatInfo(null);
         }
 
         public static NumberFormatInfo GetCurrentNumberFormatInfo(SPWeb web)
