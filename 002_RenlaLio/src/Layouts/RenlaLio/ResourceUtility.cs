@@ -13,8 +13,8 @@ namespace RenlaLio.Layouts.RenlaLio
 
         public static string GetResourceString(string strId, params object[] values)
         {
-            string strObj = HttpContext.GetGlobalResourceObject("wss", strId, CultureInfo.CurrentUICulture) as string;
-            return SubstituteArgumentValues(strObj, values);
+            string text = HttpContext.GetGlobalResourceObject("wss", strId, CultureInfo.CurrentUICulture) as string;
+            return SubstituteArgumentValues(text, values);
         }
 
         internal static string SubstituteArgumentValues(string format, params object[] values)
