@@ -11,7 +11,7 @@ namespace RenlaLio.Layouts.RenlaLio {
 
 		public override string Description {
 			get {
-				// Resolves the resource key through Res only on first read and caches the text in
+				// Resolves the resource key through ResourceUtility only on first read and caches the text in
 				// DescriptionValue.
 				if(!replaced) {
 					replaced = true;
