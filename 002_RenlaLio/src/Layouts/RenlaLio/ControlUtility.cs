@@ -31,12 +31,12 @@ namespace RenlaLio.Layouts.RenlaLio
             {
                 if (handler(f))
                 {
-                    ListItem item2 = new ListItem
+                    ListItem fieldItem = new ListItem
                     {
                         Text = FieldUtility.GetFieldDisplayNameForUser(f),
                         Value = f.InternalName
                     };
-                    items.Add(item2);
+                    items.Add(fieldItem);
                 }
             });
             AddItemToDropDown(ddlList, items, value);
