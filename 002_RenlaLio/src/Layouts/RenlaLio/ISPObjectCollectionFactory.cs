@@ -20,7 +20,7 @@ namespace RenlaLio.Layouts.RenlaLio
 		/// <summary>
 		/// Creates a new instance from SPObjectCollection.
 		/// </summary>
-		/// <param name="collection">An enumeration of serialized SPNode values, to build the collection.</param>
+		/// <param name="collection">An enumeration of serialized SPObject values, to build the collection.</param>
 		/// <param name="siteID">The GUID of a valid SPSite.</param>
 		SPObjectCollection NewInstance(IEnumerable<string> collection, Guid siteID);
 
